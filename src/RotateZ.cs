@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class RotateZ : MonoBehaviour
+{
+    // Rotate speed
+    [SerializeField]
+    private float m_speed = 1.0f;
+
+    private void Update()
+    {
+        // Rotate z-axis based on time
+        float rotation = Mathf.Repeat(Time.time, 360) * m_speed;
+        transform.rotation = Quaternion.Euler(0, 0, rotation);
+    }
+}

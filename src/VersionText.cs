@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Text))]
+public class VersionText : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        Text t = GetComponent<Text>();
+        t.text = BuildInfo.Version;
+    }
+}
