@@ -1,3 +1,11 @@
+public partial class EventManager
+{
+    /// <summary>
+    /// The base of the extra data some events carry.
+    /// </summary>
+    public abstract class EventInfo { }
+}
+
 /// <summary>
 /// Shared static instances let senders reuse one object per broadcast instead of allocating;
 /// receivers must not hold onto them past the call.

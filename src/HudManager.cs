@@ -115,7 +115,7 @@ public class HudManager : Singleton<HudManager>
         m_loops.SetComplete();
     }
     
-    public void SetCompletionProgress(float progress, bool ping, bool hide)
+    public void SetCompletionProgress(float progress, bool ping = false, bool hide = false)
     {
         Debug.Assert(m_completion);
         m_completion.SetProgress(progress, ping, hide);

@@ -158,7 +158,7 @@ public class LevelEditorMenuScreen : MenuScreen, IPointerDownHandler, IPointerUp
 		StandaloneInputModuleEx inputModule = EventSystem.current.currentInputModule as StandaloneInputModuleEx;
 		inputModule.HideMouseCursorOnKeyboardInput = false;
 
-		ProgressController.Instance.FadeScoreText(false);
+		ProgressController.Instance.FadeScoreText(false, MenuManager.Instance.TotalAnimationTime);
 
 		m_grid.SetVisible(false);
 

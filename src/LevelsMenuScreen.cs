@@ -63,7 +63,7 @@ public class LevelsMenuScreen : MenuScreen
     public override void OnStartAnimateOut()
     {
         base.OnStartAnimateOut();
-        m_selectedLevel.Hide(playSound: true);
+        m_selectedLevel.Hide(fadeOut: true);
         HidePackSelectButtons();
     }
 
@@ -268,7 +268,7 @@ public class LevelsMenuScreen : MenuScreen
         }
 
         // Show the selected level with its flashing arrows indicator and select it in the EventSystem (so keyboard navigation works)
-        m_selectedLevel.Set(lastLevel, silent:true);
+        m_selectedLevel.Set(lastLevel, force: true);
         m_selectedLevel.PlaySelectedFx();
         var es = EventSystem.current;
         es.SetSelectedGameObject(lastLevel.gameObject);
@@ -391,7 +391,7 @@ public class LevelsMenuScreen : MenuScreen
     private IEnumerator HideLevels(bool loadingLevel = false)
     {
         /// Hide the current highlighted level
-        m_selectedLevel.Hide(playSound: true);
+        m_selectedLevel.Hide(fadeOut: true);
 
         MenuManager mm = MenuManager.Instance;
         
@@ -490,7 +490,7 @@ public class LevelsMenuScreen : MenuScreen
             if (m_lastSelection != null && m_lastSelection.GetComponent<Level>() == null)
             {
                 /// When a Level button is deselected, hide the spotlight
-                m_selectedLevel.Hide(playSound: true);
+                m_selectedLevel.Hide(fadeOut: true);
             }
         }
     }

@@ -268,7 +268,7 @@ public class SaveController : Singleton<SaveController>
             return;
 
         // find the level pack entry for the level we just completed
-        LevelPack.Level myLevelPackLevel = LevelPack.FindLevel(level);
+        LevelPack.Level myLevelPackLevel = pack.FindLevel(level.Guid);
 
         if (myLevelPackLevel == null)
             return;

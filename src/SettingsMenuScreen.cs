@@ -97,7 +97,7 @@ public class SettingsMenuScreen : MenuScreen
     {
         m_popup.CloseHandler -= OnPopupClosed;
 
-        if (result == Popup.Result.OK)
+        if (result == Popup.Result.Yes)
         {
             Singleton<SoundPlayer>.Instance.PlayUIAudio(m_resetClip);
             Singleton<CoroutineManager>.Instance.StartCoroutine(ResetSaveDataImp());

@@ -295,7 +295,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
     private void OnUIClick( object userdata )
     {
         UIClickEventInfo i = userdata as UIClickEventInfo;
-        AudioClip clip  = ( i == null || i.Type == UIClickEventInfo.ClickType.Tap ) ? 
+        AudioClip clip  = ( i == null || i.Type == UIClickEventInfo.AudioType.Tap ) ? 
                     m_uiTapAudioClip : m_uiRattleAudioClip;
         m_uiAudioSource.PlayOneShot( clip );
     }
