@@ -29,6 +29,9 @@ namespace UnityEngine
         /// Objects made inside it land in the scene being loaded and wake once it returns.</summary>
         public static Action<string> SceneBuilder { get; set; }
 
+        /// <summary>Marks serialized fields that the scene data leaves empty on purpose (no placeholder).</summary>
+        public static void KeepEmpty(Object target, params string[] fieldNames) { Placeholders.KeepEmpty(target, fieldNames); }
+
         internal static SceneData BuildingScene { get; set; }
 
         internal static SceneData SceneForNewObjects { get { return BuildingScene ?? SceneManager.ActiveSceneData; } }

@@ -129,6 +129,40 @@ namespace UnityEngine.EventSystems
         }
     }
 
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
+
+    /// <summary>Calls the scene's handlers for the pointer events it lists.</summary>
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    {
+        [Serializable]
+        public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
+
+        public List<Entry> triggers { get { return m_Delegates; } set { m_Delegates = value; } }
+
+        private void Raise(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in m_Delegates.Where(e => e.eventID == id))
+            {
+                entry.callback.Invoke(eventData);
+            }
+        }
+
+        public void OnPointerEnter(PointerEventData eventData) { Raise(EventTriggerType.PointerEnter, eventData); }
+        public void OnPointerExit(PointerEventData eventData) { Raise(EventTriggerType.PointerExit, eventData); }
+        public void OnPointerDown(PointerEventData eventData) { Raise(EventTriggerType.PointerDown, eventData); }
+        public void OnPointerUp(PointerEventData eventData) { Raise(EventTriggerType.PointerUp, eventData); }
+        public void OnPointerClick(PointerEventData eventData) { Raise(EventTriggerType.PointerClick, eventData); }
+    }
+
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }

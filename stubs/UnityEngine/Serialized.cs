@@ -93,11 +93,21 @@ namespace UnityEngine
     /// <summary>Blank stand-ins for every serialized reference a component's inspector data would have set.</summary>
     internal static class Placeholders
     {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>> s_keepEmpty =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>>();
+
+        /// <summary>Fields the scene data leaves empty on purpose: they get no placeholder.</summary>
+        public static void KeepEmpty(object target, string[] fieldNames)
+        {
+            s_keepEmpty.GetOrCreateValue(target).UnionWith(fieldNames);
+        }
+
         public static void Fill(object target, GameObject owner, int depth)
         {
+            s_keepEmpty.TryGetValue(target, out HashSet<string> keep);
             foreach (FieldInfo f in Serialized.Fields(target.GetType()))
             {
-                if (f.DeclaringType.Assembly == typeof(Object).Assembly)
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || keep != null && keep.Contains(f.Name))
                 {
                     continue;
                 }

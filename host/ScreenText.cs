@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// What is on screen, as text: the menus shown with their texts and buttons, the HUD values,
+    /// and the level's objects on their grid cells.
+    /// </summary>
+    public static class ScreenText
+    {
+        public static string Describe()
+        {
+            var text = new StringBuilder();
+            foreach (MenuScreen menu in Object.FindObjectsOfType<MenuScreen>())
+            {
+                text.AppendLine("Menu " + menu.name + ": " + Items(menu.transform));
+            }
+            foreach (Popup popup in Object.FindObjectsOfType<Popup>().Where(p => p.IsActive))
+            {
+                text.AppendLine("Popup: " + Items(popup.transform));
+            }
+            Hud(text);
+            Level(text);
+            GameObject selected = EventSystem.current?.currentSelectedGameObject;
+            text.AppendLine("Selected: " + (selected != null ? selected.name : "none"));
+            return text.ToString();
+        }
+
+        /// <summary>The shown texts, buttons, toggles and fields under a UI object.</summary>
+        public static string Items(Transform root)
+        {
+            var items = new List<string>();
+            foreach (Component c in root.GetComponentsInChildren<Component>())
+            {
+                if (c is InputField field)
+                {
+                    items.Add(field.name + "=\"" + field.text + "\"");
+                }
+                else if (c is Toggle toggle)
+                {
+                    items.Add((toggle.isOn ? "[x] " : "[ ] ") + toggle.name);
+                }
+                else if (c is Selectable selectable && c.GetType() != typeof(InputField))
+                {
+                    items.Add("[" + selectable.name + (selectable.IsInteractable() ? "" : " (off)") + "]");
+                }
+                else if (c is Text label && label.text.Length > 0 && label.GetComponentInParent<InputField>() == null && Visible(label))
+                {
+                    items.Add("\"" + label.text + "\"");
+                }
+            }
+            return string.Join(" ", items);
+        }
+
+        private static bool Visible(Graphic graphic)
+        {
+            return graphic.enabled && graphic.color.a > 0f && graphic.GetComponentsInParent<CanvasGroup>().All(g => !g.enabled || g.alpha > 0f);
+        }
+
+        private static void Hud(StringBuilder text)
+        {
+            HudManager hud = HudManager.Instance;
+            if (hud == null || hud.GetComponent<CanvasGroup>().alpha <= 0f)
+            {
+                return;
+            }
+            var parts = new List<string>();
+            foreach (ProgressBar bar in hud.GetComponentsInChildren<ProgressBar>())
+            {
+                parts.Add(bar.ProgressType + " " + (bar.Hidden ? "hidden" : Mathf.RoundToInt(Fill(bar) * 100f) + "%"));
+            }
+            LevelController level = LevelController.Instance;
+            if (level != null && level.LevelData != null)
+            {
+                parts.Add("moves " + Field<int>(level, "m_numMoves") + "/" + level.LevelData.ParMoves);
+                parts.Add("loops " + Field<int>(level, "m_numSequencerLoops") + "/" + level.LevelData.ParSequencerLoops);
+            }
+            ProgressController progress = ProgressController.Instance;
+            if (progress != null)
+            {
+                parts.Add("stars " + Field<Text>(progress, "m_starsText").text);
+            }
+            Text countdown = Field<Text>(hud, "m_countdown");
+            if (countdown.gameObject.activeInHierarchy)
+            {
+                parts.Add("countdown " + countdown.text);
+            }
+            if (Field<Animator>(hud, "m_gameOver").gameObject.activeInHierarchy)
+            {
+                parts.Add("LEVEL COMPLETE (press a key)");
+            }
+            text.AppendLine("HUD: " + string.Join(", ", parts));
+        }
+
+        private static float Fill(ProgressBar bar)
+        {
+            float width = Field<RectTransform>(bar, "m_containerRect").rect.width;
+            return width <= 0f ? 0f : 1f - Field<RectTransform>(bar, "m_rect").offsetMin.x / width;
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    return (T)f.GetValue(target);
+                }
+            }
+            return default(T);
+        }
+
+        private static readonly (LevelObjectData.Type type, char mark)[] s_marks =
+        {
+            (LevelObjectData.Type.Player, 'P'), (LevelObjectData.Type.Crate, 'C'), (LevelObjectData.Type.Beat, 'b'),
+            (LevelObjectData.Type.Arm, 'a'), (LevelObjectData.Type.Pivot, 'O'), (LevelObjectData.Type.BeatTarget, 'B'),
+            (LevelObjectData.Type.Target, 'T'),
+        };
+
+        /// <summary>The level's cells as a map (ground '.', a crate on a target '*') and its objects.</summary>
+        private static void Level(StringBuilder text)
+        {
+            foreach (RuntimeLevel level in ShownLevels())
+            {
+                var objects = new List<LevelObject>();
+                for (int i = 0; i < LevelData.X_SIZE * LevelData.Y_SIZE; i++)
+                {
+                    objects.AddRange(level.GetObjects(i).Where(o => o != null && o.gameObject.activeInHierarchy));
+                }
+                var cells = Enumerable.Range(0, LevelData.X_SIZE * LevelData.Y_SIZE)
+                    .Select(i => new Vector2I(i % LevelData.X_SIZE, i / LevelData.X_SIZE))
+                    .Where(p => level.HasGround(p) || objects.Any(o => o.Position.Equals(p))).ToList();
+                text.AppendLine("Level \"" + level.LevelData.Name + "\" (" + level.LevelData.name + ")");
+                if (cells.Count == 0)
+                {
+                    continue;
+                }
+                int minX = cells.Min(p => p.x), maxX = cells.Max(p => p.x), minY = cells.Min(p => p.y), maxY = cells.Max(p => p.y);
+                text.AppendLine("    " + string.Concat(Enumerable.Range(minX, maxX - minX + 1).Select(x => (char)('0' + x % 10))));
+                for (int y = minY; y <= maxY; y++)
+                {
+                    var row = new StringBuilder(y.ToString().PadLeft(3) + " ");
+                    for (int x = minX; x <= maxX; x++)
+                    {
+                        var here = objects.Where(o => o.Position.Equals(new Vector2I(x, y))).Select(o => o.ObjectType).ToList();
+                        char mark = level.HasGround(new Vector2I(x, y)) ? '.' : ' ';
+                        if (here.Contains(LevelObjectData.Type.Crate) && here.Contains(LevelObjectData.Type.Target))
+                        {
+                            mark = '*';
+                        }
+                        else
+                        {
+                            mark = s_marks.Where(m => here.Contains(m.type)).Select(m => m.mark).DefaultIfEmpty(mark).First();
+                        }
+                        row.Append(mark);
+                    }
+                    text.AppendLine(row.ToString());
+                }
+                text.AppendLine("Objects: " + string.Join(", ", objects.OrderBy(o => o.ObjectType).Select(o => o.ObjectType + " " + o.Position)));
+            }
+        }
+
+        private static IEnumerable<RuntimeLevel> ShownLevels()
+        {
+            LevelController controller = LevelController.Instance;
+            if (controller != null && controller.RuntimeLevel?.LevelData != null)
+            {
+                yield return controller.RuntimeLevel;
+            }
+            LevelEditorMenuScreen editor = Object.FindObjectOfType<LevelEditorMenuScreen>();
+            if (editor != null && editor.RuntimeLevel?.LevelData != null)
+            {
+                yield return editor.RuntimeLevel;
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FxControl : MonoBehaviour
+{
+    public void DisableFxImmediate() { }
+}

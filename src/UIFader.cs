@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UIFader : MonoBehaviour
+{
+    public CanvasGroup CanvasGroup { get { return GetComponent<CanvasGroup>(); } }
+}
