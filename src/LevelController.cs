@@ -587,16 +587,12 @@ public class LevelController : IntroOutroAnimationBehaviour {
         PlayerController.Instance.OnObjectsCreated();
 
         int numTargets = 0;
-        // The count includes crates as well as beat targets, but the array is then filled with
-        // every ITarget, so the two sets must match or the fill overruns or leaves nulls.
+        // Counts every ITarget, the same set the array is filled with below.
         for (int i = 0; i < NumGridCells; ++i) {
             List<LevelObject> objects = m_runtimeLevel.GetObjects(i);
             for (int j = 0; j < objects.Count; ++j) {
                 LevelObject obj = objects[j];
-                if (
-                    obj.ObjectType == LevelObjectData.Type.BeatTarget ||
-                    obj.ObjectType == LevelObjectData.Type.Crate
-                ) {
+                if (obj is ITarget) {
                     ++numTargets;
                 }
             }

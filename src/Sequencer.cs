@@ -451,7 +451,7 @@ public class Sequencer : Singleton< Sequencer >
 
         if( Reverse && nextX == m_reverseDestStep ) 
         {
-            Reverse = true;
+            Reverse = false;
         }
 
         // Runs once per step change; resetting m_nextStepTriggered re-arms the early announcement

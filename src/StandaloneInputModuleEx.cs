@@ -1,13 +1,18 @@
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Standalone input module that can hide the mouse cursor while the keyboard is in use.
+/// The standalone input module with a switch for hiding the mouse cursor while the game is played
+/// from the keyboard or a pad. The level editor turns it off while it is open, because it is used
+/// with the mouse. The cursor itself is not modelled by the engine stand-in, so only the switch is
+/// kept.
 /// </summary>
 public class StandaloneInputModuleEx : StandaloneInputModule
 {
+    private bool m_hideMouseCursorOnKeyboardInput = true;
+
     public bool HideMouseCursorOnKeyboardInput
     {
-        get;
-        set;
+        get { return m_hideMouseCursorOnKeyboardInput; }
+        set { m_hideMouseCursorOnKeyboardInput = value; }
     }
 }

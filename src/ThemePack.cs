@@ -6,5 +6,12 @@ using UnityEngine;
 [RequireComponent(typeof(ColourSet))]
 public class ThemePack : Pack
 {
-    public ColourSet ColourSet { get { return GetComponent<ColourSet>(); } }
+    private ColourSet m_colourSet;
+
+    public ColourSet ColourSet { get { return m_colourSet; } }
+
+    private void Awake()
+    {
+        m_colourSet = GetComponent<ColourSet>();
+    }
 }

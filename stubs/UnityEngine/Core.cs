@@ -3,6 +3,7 @@
 // (which draw nothing).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -66,7 +67,13 @@ namespace UnityEngine
 
         public static void LogError(object message) { Write(LogType.Error, message?.ToString() ?? "Null"); }
 
-        public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
+        /// <summary>Logs the exception with the top of its stack trace.</summary>
+        public static void LogException(Exception exception)
+        {
+            string stack = exception.StackTrace ?? "";
+            string top = string.Join(Environment.NewLine, stack.Split('\n').Take(3).Select(l => l.TrimEnd()));
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + Environment.NewLine + top, stack);
+        }
 
         public static void Assert(bool condition) { Assert(condition, (object)null); }
 

@@ -38,16 +38,12 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> SceneObjects { get { return s_objects.Where(g => !g.m_destroyed && g.m_scene != null && !g.m_scene.IsAsset).ToList(); } }
 
-        /// <summary>Forgets every object, scene, coroutine and input state (a fresh player).</summary>
+        /// <summary>Destroys every object and forgets every scene, coroutine and input state (a fresh player).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in s_objects.ToList())
+            foreach (GameObject go in s_objects.Where(g => g.transform.parent == null).ToList())
             {
-                go.m_destroyed = true;
-                foreach (Component c in go.m_components)
-                {
-                    c.m_destroyed = true;
-                }
+                DestroyNow(go);
             }
             s_objects.Clear();
             s_coroutines.Clear();
@@ -457,6 +453,7 @@ namespace UnityEngine
                     copy.m_gameObject = to;
                     to.m_components.Add(copy);
                     map[c] = copy;
+                    Placeholders.CopyKeepEmpty(c, copy);
                 }
             }
             foreach (GameObject from in subtree)

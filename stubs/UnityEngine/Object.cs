@@ -135,12 +135,12 @@ namespace UnityEngine
 
         public bool activeSelf { get { return m_activeSelf; } }
 
-        /// <summary>Active itself and through every parent, and in a loaded scene (prefab assets never are).</summary>
+        /// <summary>Active itself and through every parent, and in a loaded scene (prefabs in asset space never are).</summary>
         public bool activeInHierarchy
         {
             get
             {
-                if (!m_activeSelf || m_destroyed || m_scene == null || m_scene.IsAsset)
+                if (!m_activeSelf || m_destroyed || m_scene == null || m_scene.IsAsset || !m_scene.Loaded)
                 {
                     return false;
                 }

@@ -102,6 +102,14 @@ namespace UnityEngine
             s_keepEmpty.GetOrCreateValue(target).UnionWith(fieldNames);
         }
 
+        public static void CopyKeepEmpty(object from, object to)
+        {
+            if (s_keepEmpty.TryGetValue(from, out HashSet<string> keep))
+            {
+                KeepEmpty(to, keep.ToArray());
+            }
+        }
+
         public static void Fill(object target, GameObject owner, int depth)
         {
             s_keepEmpty.TryGetValue(target, out HashSet<string> keep);

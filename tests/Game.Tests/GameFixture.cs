@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -15,10 +16,14 @@ namespace Game.Tests
     /// </summary>
     public static class Play
     {
+        [DllImport("libc", EntryPoint = "setenv")]
+        private static extern int SetNativeEnvironment(string name, string value, int overwrite);
+
+        /// <summary>The shell32 stand-in reads SAVED_GAMES_ROOT from the native environment.</summary>
         [ModuleInitializer]
         internal static void UseTestSaveFolder()
         {
-            Environment.SetEnvironmentVariable("SAVED_GAMES_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId));
+            SetNativeEnvironment("SAVED_GAMES_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId), 1);
         }
 
         /// <summary>The folder the game saves in (Settings.json and .level files).</summary>
