@@ -47,7 +47,7 @@ namespace Host
             Set(menu, "m_returnToGameButton", resume);
             Set(menu, "m_restartButton", restart);
             Set(menu, "m_levelSelectButton", exit);
-            Set(menu, "m_exitText", exit.GetComponentInChildren<Text>());
+            Set(menu, "m_exitText", exit.GetComponentInChildren<Text>(true));
             Set(menu, "m_backButton", resume);
             Set(menu, "m_defaultMenuItem", resume.gameObject);
             Set(menu, "m_menuItems", new[] { (RectTransform)resume.transform, (RectTransform)restart.transform, (RectTransform)exit.transform });
@@ -63,9 +63,9 @@ namespace Host
         {
             GameObject canvas = Canvas("Hud", 5, typeof(CanvasGroup), typeof(HudManager));
             var hud = canvas.GetComponent<HudManager>();
-            Transform root = Place(Make("Root", canvas.transform), 0f, 0f, 1600f, 1000f);
+            GameObject fader = Make("Fader", canvas.transform, typeof(UIFader));
+            Transform root = Place(Make("Root", fader.transform), 0f, 0f, 1600f, 1000f);
             Set(hud, "m_root", root);
-            Make("Fader", canvas.transform, typeof(UIFader));
 
             ProgressBar completion = Bar("Completion", ProgressBar.ProgressTypeEnum.Completion, root, 0);
             ProgressBar moves = Bar("Moves", ProgressBar.ProgressTypeEnum.Moves, root, 1);

@@ -32,12 +32,16 @@ namespace Host
             Set(initialiser, "m_mainMenu", true);
         }
 
-        /// <summary>A full-screen menu screen with its (empty) background and no animator.</summary>
-        private static T MenuScreenObject<T>(string name, Transform canvas) where T : MenuScreen
+        /// <summary>A full-screen menu screen with no animator and, unless the screen says, an empty
+        /// background.</summary>
+        private static T MenuScreenObject<T>(string name, Transform canvas, bool emptyBackground = true) where T : MenuScreen
         {
             var screen = Make(name, canvas, typeof(T)).GetComponent<T>();
             Place(screen.gameObject, 0f, 0f, Screen.width, Screen.height);
-            Set(screen, "m_bgParent", Make("Background", screen.transform));
+            if (emptyBackground)
+            {
+                Set(screen, "m_bgParent", Make("Background", screen.transform));
+            }
             Engine.KeepEmpty(screen, "m_animator");
             return screen;
         }
@@ -99,13 +103,15 @@ namespace Host
 
         // ---- Levels ----
 
-        /// <summary>The 5x5 grid of levels: "Level (x,y)", (1,1) at the bottom left, each tile's
-        /// lower-left corner at local (-450 + 180(x-1), -450 + 180(y-1)) as Level.Position reads it;
-        /// the selection outline, the pack arrows PrevPack/NextPack and Back.</summary>
+        /// <summary>The 5x5 grid of levels, the screen's background tiles: "Level(x,y)", (1,1) at the
+        /// bottom left, each tile's lower-left corner at local (-450 + 180(x-1), -450 + 180(y-1)) as
+        /// Level.Position reads it; the selection outline, the pack arrows PrevPack/NextPack and
+        /// Back.</summary>
         private static MenuScreen LevelsMenu(Transform canvas)
         {
-            var screen = MenuScreenObject<LevelsMenuScreen>("Levels", canvas);
+            var screen = MenuScreenObject<LevelsMenuScreen>("Levels", canvas, false);
             Transform grid = Place(Make("Grid", screen.transform), 0f, 0f, 900f, 900f);
+            Set(screen, "m_bgParent", grid.gameObject);
             for (int y = 1; y <= 5; y++)
             {
                 for (int x = 1; x <= 5; x++)
@@ -132,10 +138,11 @@ namespace Host
 
         private static void LevelTile(Transform grid, int x, int y)
         {
-            GameObject go = Make("Level (" + x + "," + y + ")", grid, typeof(Image), typeof(Level), typeof(LevelButton));
+            GameObject go = Make("Level(" + x + "," + y + ")", grid, typeof(Image), typeof(Level), typeof(LevelButton));
             var rect = (RectTransform)go.transform;
             rect.pivot = Vector2.zero;
             Place(go, -450f + 180f * (x - 1), -450f + 180f * (y - 1), 170f, 170f);
+            Animator(go, "MenuTile");
             var level = go.GetComponent<Level>();
             Set(level, "m_button", go.GetComponent<LevelButton>());
             Set(level, "m_image", go.GetComponent<Image>());
@@ -159,7 +166,6 @@ namespace Host
             Transform slot = Place(Make(name + "Slot", screen), x, 0f, 120f, 200f);
             var arrow = Widget<PackNavButton>(name, slot, 0f, 0f, 120f, 200f, left ? "<" : ">");
             Set(arrow, "m_left", left);
-            arrow.gameObject.SetActive(false);
             return arrow;
         }
 
@@ -228,7 +234,7 @@ namespace Host
         /// <summary>
         /// The screen's own rect is the 16x16 grid the level is drawn on (960x960 pixels in the
         /// middle of the screen, 60 pixels a cell, as the main camera shows the level); pointer
-        /// presses on it paint with the current tool. Around it: the tools ("Ground Tool", ...,
+        /// presses on it paint with the current tool. Around it: the tools ("GroundTool", ...,
         /// each with a shortcut key), the tooltip and hint, LevelName, ParMoves, ParLoops, the
         /// LevelList, New, Clone, Delete, Play, Push and Back.
         /// </summary>
@@ -237,7 +243,7 @@ namespace Host
             var screen = Make("LevelEditor", canvas, typeof(Image), typeof(LevelEditorMenuScreen)).GetComponent<LevelEditorMenuScreen>();
             Place(screen.gameObject, 0f, 0f, 960f, 960f);
             screen.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0f);
-            Set(screen, "m_bgParent", Make("Background", screen.transform));
+            Set(screen, "m_bgParent", EditorTiles());
             Engine.KeepEmpty(screen, "m_animator");
             Transform t = screen.transform;
 
@@ -299,13 +305,28 @@ namespace Host
             return screen;
         }
 
+        /// <summary>The editor's background: a tile on every cell of the level (world (x, -y)),
+        /// whose "Intro"/"Outro" the screen plays with the objects in that cell.</summary>
+        private static GameObject EditorTiles()
+        {
+            GameObject tiles = Make("LevelEditorTiles", null);
+            for (int i = 0; i < LevelData.X_SIZE * LevelData.Y_SIZE; i++)
+            {
+                int x = i % LevelData.X_SIZE, y = i / LevelData.X_SIZE;
+                GameObject tile = Make("Tile (" + x + "," + y + ")", tiles.transform);
+                tile.transform.localPosition = new Vector2I(x, y).ToWorld(0f);
+                Animator(tile, "MenuTile");
+            }
+            return tiles;
+        }
+
         /// <summary>A palette button: its tool (the Arm and Beat ones attach to pivots), the
         /// tooltip it shows on hover and when chosen, and its shortcut key.</summary>
         private static LevelEditorToolButton ToolButton(Transform tools, LevelEditorMenuScreen.Tool tool, int index, KeyCode key, Tooltip tooltip)
         {
             System.Type toolType = tool == LevelEditorMenuScreen.Tool.Arm ? typeof(ArmLevelEditorTool)
                 : tool == LevelEditorMenuScreen.Tool.Beat ? typeof(BeatLevelEditorTool) : typeof(LevelEditorTool);
-            var button = Widget<ButtonEx>(tool + " Tool", tools, 0f, 420f - 70f * index, 200f, 60f, tool.ToString());
+            var button = Widget<ButtonEx>(tool + "Tool", tools, 0f, 420f - 70f * index, 200f, 60f, tool.ToString());
             GameObject go = button.gameObject;
             Animator(go, "LevelEditorToolButton");
             Set(go.AddComponent<ButtonShortcutKey>(), "m_shortcutKey", key);

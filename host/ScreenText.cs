@@ -66,7 +66,7 @@ namespace Host
         private static void Hud(StringBuilder text)
         {
             HudManager hud = HudManager.Instance;
-            if (hud == null || hud.GetComponent<CanvasGroup>().alpha <= 0f)
+            if (hud == null || hud.GetComponent<CanvasGroup>().alpha <= 0f || hud.GetComponentInChildren<UIFader>().CanvasGroup.alpha <= 0f)
             {
                 return;
             }
@@ -136,7 +136,7 @@ namespace Host
                 }
                 var cells = Enumerable.Range(0, LevelData.X_SIZE * LevelData.Y_SIZE)
                     .Select(i => new Vector2I(i % LevelData.X_SIZE, i / LevelData.X_SIZE))
-                    .Where(p => level.HasGround(p) || objects.Any(o => o.Position.Equals(p))).ToList();
+                    .Where(p => Ground(level, p) || objects.Any(o => o.Position.Equals(p))).ToList();
                 text.AppendLine("Level \"" + level.LevelData.Name + "\" (" + level.LevelData.name + ")");
                 if (cells.Count == 0)
                 {
@@ -150,7 +150,7 @@ namespace Host
                     for (int x = minX; x <= maxX; x++)
                     {
                         var here = objects.Where(o => o.Position.Equals(new Vector2I(x, y))).Select(o => o.ObjectType).ToList();
-                        char mark = level.HasGround(new Vector2I(x, y)) ? '.' : ' ';
+                        char mark = Ground(level, new Vector2I(x, y)) ? '.' : ' ';
                         if (here.Contains(LevelObjectData.Type.Crate) && here.Contains(LevelObjectData.Type.Target))
                         {
                             mark = '*';
@@ -165,6 +165,12 @@ namespace Host
                 }
                 text.AppendLine("Objects: " + string.Join(", ", objects.OrderBy(o => o.ObjectType).Select(o => o.ObjectType + " " + o.Position)));
             }
+        }
+
+        private static bool Ground(RuntimeLevel level, Vector2I position)
+        {
+            GameObject ground = level.GetGround(position);
+            return ground != null && ground.activeInHierarchy;
         }
 
         private static IEnumerable<RuntimeLevel> ShownLevels()

@@ -5,8 +5,10 @@ using UnityEngine;
 /// <summary>
 /// Draws the static sprites of a level in a few batches instead of one by one. Level objects add
 /// their sprites to the batch of their type while the level spawns; BuildMeshes then locks the
-/// batches in until RemoveAll. Nothing is drawn in this build: each batch keeps its sprites with
-/// their visibility, colour and placement as of the build or the last refresh.
+/// batches in until RemoveAll. It is enabled only while a level is loaded for play: level objects
+/// spawned in the menus and the level editor draw themselves. Nothing is drawn in this build: each
+/// batch keeps its sprites with their visibility, colour and placement as of the build or the last
+/// refresh.
 /// </summary>
 public class BatchRenderer : Singleton<BatchRenderer>
 {
@@ -33,11 +35,16 @@ public class BatchRenderer : Singleton<BatchRenderer>
 
         [SerializeField] private BatchType m_type;
 
-        public BatchType Type { get { return m_type; } }
+        internal BatchType Type { get { return m_type; } }
 
-        public BatchConfig(BatchType type)
+        internal BatchConfig(BatchType type)
         {
             m_type = type;
+        }
+
+        // For serialization.
+        private BatchConfig()
+        {
         }
     }
 
@@ -119,7 +126,36 @@ public class BatchRenderer : Singleton<BatchRenderer>
         {
             BatchConfig config = m_batchConfigs[i];
             Debug.Assert(!m_batches.ContainsKey(config.Type));
-            m_batches[config.Type] = new BatchRendererBatch(config);
+            m_batches[config.Type] = new BatchRendererBatch();
         }
+
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        eventManager.RegisterEventCallback(EventManager.Event.LoadLevel, OnLoadLevel);
+        eventManager.RegisterEventCallback(EventManager.Event.ReturnToMainMenu, OnReturnToMainMenu);
+
+        // No level is loaded yet.
+        enabled = false;
+    }
+
+    protected override void OnDestroy()
+    {
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        if (eventManager != null)
+        {
+            eventManager.DeregisterEventCallback(EventManager.Event.LoadLevel, OnLoadLevel);
+            eventManager.DeregisterEventCallback(EventManager.Event.ReturnToMainMenu, OnReturnToMainMenu);
+        }
+
+        base.OnDestroy();
+    }
+
+    private void OnLoadLevel(object userdata)
+    {
+        enabled = true;
+    }
+
+    private void OnReturnToMainMenu(object userdata)
+    {
+        enabled = false;
     }
 }

@@ -22,22 +22,22 @@ public class BatchRendererBatch
         public Vector3 Scale;
     }
 
-    private BatchRenderer.BatchConfig m_config;
     private List<Item> m_items = new List<Item>();
-    private bool m_built;
+    private bool m_built;   // Built since the last RemoveAll.
 
-    public BatchRendererBatch(BatchRenderer.BatchConfig config)
+    internal BatchRendererBatch()
     {
-        m_config = config;
     }
 
     /// <summary>
     /// Adds a sprite (its object may be inactive: the batch still draws it) and returns its
-    /// handle. The copy starts visible, in the sprite's current colour.
+    /// handle. The copy starts visible, in the sprite's current colour. Only before BuildMesh.
     /// </summary>
     public int Add(SpriteRenderer spriteRenderer)
     {
         Debug.Assert(spriteRenderer != null);
+        // A built batch is locked until RemoveAll.
+        Debug.Assert(!m_built);
 
         Item item = new Item();
         item.Sprite = spriteRenderer;

@@ -18,6 +18,7 @@ public class HudManager : Singleton<HudManager>
     private CanvasGroup m_canvasGroup;
     private UIFader m_uiFader;
     private ButtonAnimator m_undoButtonAnimator;
+    private ButtonAnimator m_resetButtonAnimator;
     private Text m_undoButtonText;
     private Canvas m_canvas;
     private Vector2 m_buttonsPosition;
@@ -32,6 +33,8 @@ public class HudManager : Singleton<HudManager>
         // Undo button needs both an animator and a Text raycast target; other undo methods assume
         // them.
         Debug.Assert(m_undoButtonAnimator);
+
+        m_resetButtonAnimator = m_resetButton.GetComponent<ButtonAnimator>();
 
         m_undoButtonText = m_undoButton.GetComponent<Text>();
         Debug.Assert(m_undoButtonText);
@@ -156,10 +159,12 @@ public class HudManager : Singleton<HudManager>
 
     public void PlayResetAnim()
     {
+        m_resetButtonAnimator.Play();
     }
 
     public void StopResetAnim()
     {
+        m_resetButtonAnimator.Stop();
     }
 
     public void SetGameOverEnabled(bool enabled)

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -1010,11 +1011,8 @@ public class LevelController : IntroOutroAnimationBehaviour {
             indices.Add(i);
         }
 
-        // A comparer returning -1 or 0 at random gives a loose shuffle. It breaks the comparer
-        // contract and may throw on some sorts.
-        indices.Sort(delegate (int a, int b) {
-            return Random.Range(-1, 1);
-        });
+        // Ordering by a random key for each index gives a shuffle.
+        indices = indices.OrderBy(index => Random.value).ToList();
         yield return StartCoroutine(PlayImp(indices, anim));
     }
 

@@ -129,12 +129,6 @@ public class PlayerController : Singleton<PlayerController>
             Debug.Assert(upper.Position.x == lower.Position.x, "Linked duet players are not in the same column");
             upper.MakeLinks(lower.Position.y - upper.Position.y - 1);
         }
-
-        for (int i = 0; i < m_players.Count; ++i)
-        {
-            m_players[i].OnInputReset();
-        }
-        ResetInput();
     }
 
     public PlayerLevelObject GetPlayer(int index)

@@ -4,7 +4,6 @@ using UnityEngine;
 /// A screen area on a UI rect in which touch swipes must begin. While enabled it is the swipe
 /// controller's area, so a touch that starts elsewhere (over the HUD buttons, say) moves nothing.
 /// </summary>
-[RequireComponent(typeof(RectTransform))]
 public class SwipeArea : MonoBehaviour
 {
     private RectTransform m_rectTransform;

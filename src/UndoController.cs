@@ -197,6 +197,7 @@ public class UndoController : Singleton<UndoController>
             m_steps.RemoveAt(m_steps.Count - 1);
 
             int numLoops = levelController.NumSequencerLoops;
+            bool reversing = true;
             sequencer.Reverse = true;
             soundPlayer.Reverse();
 
@@ -219,6 +220,13 @@ public class UndoController : Singleton<UndoController>
                 yield return null;
                 time += Time.deltaTime;
 
+                // The sequencer stops reversing by itself at the step it picked.
+                if (reversing && !sequencer.Reverse)
+                {
+                    reversing = false;
+                    OnReverseEnded(numLoops);
+                }
+
                 float t = Mathf.Clamp01(time / duration);
                 for (int i = 0; i < moves.Length; ++i)
                 {
@@ -236,13 +244,14 @@ public class UndoController : Singleton<UndoController>
             levelController.CheckLevelComplete(false);
             HudManager.Instance.SetUndoButtonEnabled(m_steps.Count > 0);
 
-            // The sequencer stops reversing by itself at the step it picked.
             while (sequencer.Reverse)
             {
                 yield return null;
             }
-            soundPlayer.Reverse();
-            levelController.SetSequencerLoops(numLoops, false);
+            if (reversing)
+            {
+                OnReverseEnded(numLoops);
+            }
 
             if (!m_pointerDown)
             {
@@ -252,6 +261,16 @@ public class UndoController : Singleton<UndoController>
 
         m_undoRoutine = null;
         IsUndoing = false;
+    }
+
+    /// <summary>
+    /// Sounds playing backwards play forwards again, and the loop count is put back to what it was
+    /// before the rewind.
+    /// </summary>
+    private void OnReverseEnded(int numLoops)
+    {
+        SoundPlayer.Instance.Reverse();
+        LevelController.Instance.SetSequencerLoops(numLoops, false);
     }
 
     /// <summary>
