@@ -16,18 +16,17 @@ namespace Host
         private static void BuildMenus()
         {
             GameObject canvas = Canvas("Menus", 8, typeof(MenuInitialiser));
-            MenuScreen[] screens =
-            {
-                MainMenu(canvas.transform), LevelsMenu(canvas.transform), SettingsMenu(canvas.transform),
-                LevelEditorMenu(canvas.transform), WorkshopMenu(canvas.transform),
-            };
+            MenuScreen mainMenu = MainMenu(canvas.transform);
+            MenuScreen settings = SettingsMenu(canvas.transform);
+            MenuScreen editor = LevelEditorMenu(canvas.transform);
+            MenuScreen[] screens = { mainMenu, LevelsMenu(canvas.transform), settings, editor, WorkshopMenu(canvas.transform) };
             Popup popup = MenuPopup(canvas.transform);
-            Set(screens[2], "m_popup", popup);
-            Set(screens[3], "m_popup", popup);
+            Set(settings, "m_popup", popup);
+            Set(editor, "m_popup", popup);
 
             var initialiser = canvas.GetComponent<MenuInitialiser>();
             Set(initialiser, "m_menuScreens", screens);
-            Set(initialiser, "m_defaultMenuScreen", screens[0]);
+            Set(initialiser, "m_defaultMenuScreen", mainMenu);
             Set(initialiser, "m_parentCanvas", canvas.GetComponent<Canvas>());
             Set(initialiser, "m_mainMenu", true);
         }
@@ -96,7 +95,7 @@ namespace Host
 
             Set(screen, "m_bgParentSteam", Make("BackgroundSteam", screen.transform));
             GameObject steamItems = Make("ItemsSteam", screen.transform);
-            Set(screen, "m_menuItemsSteam", new[] { (RectTransform)Widget<ButtonEx>("Workshop", steamItems.transform, 0f, 0f, 400f, 80f).transform });
+            Set(screen, "m_menuItemsSteam", new[] { (RectTransform)Widget<ButtonEx>("WorkshopSteam", steamItems.transform, 0f, 0f, 400f, 80f).transform });
             Engine.KeepEmpty(screen, "m_defaultMenuItemSteam");
             return screen;
         }
@@ -190,8 +189,8 @@ namespace Host
             for (int i = 0; i < themes.Length; i++)
             {
                 var toggle = Widget<Toggle>(themes[i].Name, theme.transform, -200f + 200f * i, 0f, 180f, 80f);
-                Set(toggle, "m_Group", group);
-                Set(toggle, "m_IsOn", i == 0);
+                toggle.group = group;
+                toggle.isOn = i == 0;
             }
             Set(screen, "m_theme", theme);
 
@@ -313,7 +312,7 @@ namespace Host
             for (int i = 0; i < LevelData.X_SIZE * LevelData.Y_SIZE; i++)
             {
                 int x = i % LevelData.X_SIZE, y = i / LevelData.X_SIZE;
-                GameObject tile = Make("Tile (" + x + "," + y + ")", tiles.transform);
+                GameObject tile = Make("Tile(" + x + "," + y + ")", tiles.transform);
                 tile.transform.localPosition = new Vector2I(x, y).ToWorld(0f);
                 Animator(tile, "MenuTile");
             }

@@ -25,6 +25,14 @@ namespace Host
             {
                 text.AppendLine("Popup: " + Items(popup.transform));
             }
+            foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.transform.parent == null))
+            {
+                string items = Items(canvas.transform);
+                if (items.Length > 0 && canvas.GetComponentInChildren<MenuScreen>(true) == null && canvas.GetComponent<HudManager>() == null)
+                {
+                    text.AppendLine(canvas.name + ": " + items);
+                }
+            }
             Hud(text);
             Level(text);
             GameObject selected = EventSystem.current?.currentSelectedGameObject;
