@@ -96,9 +96,12 @@ namespace Host
             Set(pause.gameObject.AddComponent<ButtonEnabler>(), "m_buttonType", ButtonEnabler.ButtonTypeEnum.MainMenu);
             Set(hud, "m_exitButton", pause);
 
-            GameObject gameOver = Make("LevelComplete", root);
-            Label("Message", gameOver.transform, "Level complete! Press any key");
+            GameObject gameOver = Make("LevelComplete", root, typeof(ShareController));
+            Text message = Label("Message", gameOver.transform, "Level complete! Press any key");
             Set(hud, "m_gameOver", Animator(gameOver, "GameOver"));
+            var share = gameOver.GetComponent<ShareController>();
+            Set(share, "m_share", Button("Share", gameOver.transform, share, nameof(ShareController.ShareLoop)).gameObject);
+            Set(share, "m_continue", message.gameObject);
             gameOver.SetActive(false);
 
             var progress = Make("Progress", root, typeof(ProgressController)).GetComponent<ProgressController>();
@@ -111,6 +114,12 @@ namespace Host
             star.SetActive(false);
 
             Make("UndoController", null, typeof(UndoController));
+
+            // The keyboard shortcuts R, U and M for the restart, undo and pause buttons.
+            var keys = Make("ShortcutCamera", null, typeof(Camera), typeof(RenderMainScene)).GetComponent<RenderMainScene>();
+            keys.m_restartButton = restart.gameObject;
+            keys.m_undoButton = undo.gameObject;
+            keys.m_levelSelectButton = pause.gameObject;
         }
 
         private static ProgressBar Bar(string name, ProgressBar.ProgressTypeEnum type, Transform parent, int slot)

@@ -171,8 +171,22 @@ namespace Host
                     }
                     text.AppendLine(row.ToString());
                 }
-                text.AppendLine("Objects: " + string.Join(", ", objects.OrderBy(o => o.ObjectType).Select(o => o.ObjectType + " " + o.Position)));
+                text.AppendLine("Objects: " + string.Join(", ", objects.OrderBy(o => o.ObjectType).Select(Describe)));
             }
+        }
+
+        private static string Describe(LevelObject o)
+        {
+            string text = o.ObjectType + " " + o.Position;
+            if (o is TargetLevelObject target && target.IsExtended)
+            {
+                text += " extended to x=" + target.ExtendedEndX + (target.IsExtendedInPosition ? " (in place)" : "");
+            }
+            if (o is CrateLevelObject crate && crate.IsInFailState)
+            {
+                text += " (stuck)";
+            }
+            return text;
         }
 
         private static bool Ground(RuntimeLevel level, Vector2I position)

@@ -180,22 +180,31 @@ namespace UnityEngine
         private static void Awaken(Behaviour behaviour)
         {
             behaviour.m_awoken = true;
-            if (s_placeholderDepth < 4 && behaviour.GetType().Assembly != s_stubs)
-            {
-                s_placeholderDepth++;
-                try
-                {
-                    Placeholders.Fill(behaviour, behaviour.gameObject, 0);
-                }
-                finally
-                {
-                    s_placeholderDepth--;
-                }
-            }
+            FillPlaceholders(behaviour);
             SendMessage(behaviour, "Awake");
             if (behaviour.isActiveAndEnabled && !behaviour.m_destroyed)
             {
                 SendMessage(behaviour, "OnEnable");
+            }
+        }
+
+        /// <summary>Gives a game component its blank placeholders once, as its scene or prefab data
+        /// would be read: when its scene has loaded or it is copied, or at its Awake.</summary>
+        internal static void FillPlaceholders(Component component)
+        {
+            if (component.m_filled || s_placeholderDepth >= 4 || component.GetType().Assembly == s_stubs)
+            {
+                return;
+            }
+            component.m_filled = true;
+            s_placeholderDepth++;
+            try
+            {
+                Placeholders.Fill(component, component.gameObject, 0);
+            }
+            finally
+            {
+                s_placeholderDepth--;
             }
         }
 
@@ -472,6 +481,13 @@ namespace UnityEngine
             }
             var root = (GameObject)map[source];
             root.name = source.name + "(Clone)";
+            foreach (GameObject from in subtree)
+            {
+                foreach (Component c in from.m_components.Where(c => !c.m_destroyed && !(c is Transform)))
+                {
+                    FillPlaceholders((Component)map[c]);
+                }
+            }
             SceneData scene = parent != null ? parent.gameObject.m_scene : SceneForNewObjects;
             root.MoveToScene(scene);
             List<GameObject> clones = Subtree(root);

@@ -257,6 +257,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_gameObject;
+        internal bool m_filled;
 
         public GameObject gameObject { get { return m_gameObject; } }
 

@@ -161,6 +161,13 @@ namespace UnityEngine.SceneManagement
             {
                 s_active = scene;
             }
+            foreach (GameObject root in new Scene(scene).GetRootGameObjects())
+            {
+                foreach (Component component in root.GetComponentsInChildren<Component>(true))
+                {
+                    Engine.FillPlaceholders(component);
+                }
+            }
             scene.Loaded = true;
             foreach (GameObject root in new Scene(scene).GetRootGameObjects())
             {

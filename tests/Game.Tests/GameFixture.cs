@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Host;
@@ -51,5 +52,65 @@ namespace Game.Tests
         }
 
         public static string Screen() { return Run("screen"); }
+
+        /// <summary>Runs frames until the condition holds (at most the given game time).</summary>
+        public static void Until(Func<bool> condition, float seconds = 30f)
+        {
+            for (int frame = 0; frame < seconds * 60f && !condition(); frame++)
+            {
+                Engine.Step();
+            }
+            Assert.True(condition(), "timed out");
+        }
+
+        /// <summary>Starts a level as the start program does and waits out the splash and countdown.</summary>
+        public static void Level(string level)
+        {
+            Start(GameStateManager.GameState.InGame, level);
+            Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
+        }
+
+        public static Vector2I PlayerCell { get { return PlayerController.Instance.GetPlayer(0).Position; } }
+
+        public static T At<T>(int x, int y) where T : LevelObject
+        {
+            return LevelController.Instance.RuntimeLevel.GetObjects(x, y).OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>A user level from a map ('.' ground, P player, C crate, T target), saved as a .level file.</summary>
+        public static string UserLevel(string name, params string[] map)
+        {
+            var level = ScriptableObject.CreateInstance<LevelData>();
+            level.Name = name;
+            level.ParMoves = 10;
+            level.ParSequencerLoops = 4;
+            for (int y = 0; y < map.Length; y++)
+            {
+                for (int x = 0; x < map[y].Length; x++)
+                {
+                    char c = map[y][x];
+                    if (c != ' ')
+                    {
+                        level.AddLevelObject(x, y, new LevelObjectData { ObjectType = LevelObjectData.Type.Ground });
+                    }
+                    if (c == 'P')
+                    {
+                        level.AddLevelObject(x, y, new LevelObjectData { ObjectType = LevelObjectData.Type.Player });
+                    }
+                    if (c == 'C')
+                    {
+                        level.AddLevelObject(x, y, new CrateLevelObjectData { ObjectType = LevelObjectData.Type.Crate });
+                    }
+                    if (c == 'T')
+                    {
+                        level.AddLevelObject(x, y, new TargetLevelObjectData { ObjectType = LevelObjectData.Type.Target });
+                    }
+                }
+            }
+            level.Save();
+            string path = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId + "-" + name + LevelData.FileExtension);
+            File.Move(Path.Combine(SaveFolder, level.Filename), path, true);
+            return path;
+        }
     }
 }
