@@ -24,7 +24,15 @@ namespace Game.Tests
         [ModuleInitializer]
         internal static void UseTestSaveFolder()
         {
-            SetNativeEnvironment("SAVED_GAMES_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId), 1);
+            string root = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+            SetNativeEnvironment("SAVED_GAMES_ROOT", root, 1);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                foreach (string leftover in Directory.GetFileSystemEntries(Path.GetTempPath(), Path.GetFileName(root) + "*"))
+                {
+                    if (Directory.Exists(leftover)) { Directory.Delete(leftover, true); } else { File.Delete(leftover); }
+                }
+            };
         }
 
         /// <summary>The folder the game saves in (Settings.json and .level files).</summary>
