@@ -24,16 +24,16 @@ namespace Game.Tests
         [ModuleInitializer]
         internal static void UseTestSaveFolder()
         {
-            string root = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
-            SetNativeEnvironment("SAVED_GAMES_ROOT", root, 1);
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            if (Directory.Exists(Root))
             {
-                foreach (string leftover in Directory.GetFileSystemEntries(Path.GetTempPath(), Path.GetFileName(root) + "*"))
-                {
-                    if (Directory.Exists(leftover)) { Directory.Delete(leftover, true); } else { File.Delete(leftover); }
-                }
-            };
+                Directory.Delete(Root, true);
+            }
+            Directory.CreateDirectory(Root);
+            SetNativeEnvironment("SAVED_GAMES_ROOT", Path.Combine(Root, "save"), 1);
         }
+
+        /// <summary>Everything the tests write, cleared when they start.</summary>
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "game-tests");
 
         /// <summary>The folder the game saves in (Settings.json and .level files).</summary>
         public static string SaveFolder { get { return SaveController.GetSavePath(); } }
@@ -116,7 +116,7 @@ namespace Game.Tests
                 }
             }
             level.Save();
-            string path = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId + "-" + name + LevelData.FileExtension);
+            string path = Path.Combine(Root, name + LevelData.FileExtension);
             File.Move(Path.Combine(SaveFolder, level.Filename), path, true);
             return path;
         }

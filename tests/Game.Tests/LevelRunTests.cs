@@ -132,7 +132,7 @@ namespace Game.Tests
         [Fact]
         public void ASampleSetNamedOnTheCommandLineReplacesTheNotes()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId + "-samples");
+            string folder = Path.Combine(Play.Root, "samples");
             string set = Path.Combine(folder, "SampleSets", "Mine");
             Directory.CreateDirectory(set);
             var notes = Enumerable.Range(0, 16).Select(i => "n" + i + ".wav").ToArray();
