@@ -180,7 +180,8 @@ namespace Host
             string text = o.ObjectType + " " + o.Position;
             if (o is TargetLevelObject target && target.IsExtended)
             {
-                text += " extended to x=" + target.ExtendedEndX + (target.IsExtendedInPosition ? " (in place)" : "");
+                int end = Mathf.RoundToInt(Field<SpriteRenderer>(target, "m_extendedEndSprite").transform.position.x);
+                text += " extended to x=" + end + " of " + target.ExtendedEndX + (target.IsExtendedInPosition ? " (in place)" : "");
             }
             if (o is CrateLevelObject crate && crate.IsInFailState)
             {

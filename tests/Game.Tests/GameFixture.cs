@@ -85,13 +85,15 @@ namespace Game.Tests
             return LevelController.Instance.RuntimeLevel.GetObjects(x, y).OfType<T>().FirstOrDefault();
         }
 
-        /// <summary>A user level from a map ('.' ground, P player, C crate, T target), saved as a .level file.</summary>
+        /// <summary>A user level from a map ('.' ground, P player, C crate, T target, O pivot, b its beat,
+        /// a its arm), saved as a .level file.</summary>
         public static string UserLevel(string name, params string[] map)
         {
             var level = ScriptableObject.CreateInstance<LevelData>();
             level.Name = name;
             level.ParMoves = 10;
             level.ParSequencerLoops = 4;
+            PivotLevelObjectData pivot = null;
             for (int y = 0; y < map.Length; y++)
             {
                 for (int x = 0; x < map[y].Length; x++)
@@ -112,6 +114,20 @@ namespace Game.Tests
                     if (c == 'T')
                     {
                         level.AddLevelObject(x, y, new TargetLevelObjectData { ObjectType = LevelObjectData.Type.Target });
+                    }
+                    if (c == 'O')
+                    {
+                        level.AddLevelObject(x, y, pivot = new PivotLevelObjectData { ObjectType = LevelObjectData.Type.Pivot });
+                    }
+                }
+            }
+            for (int y = 0; y < map.Length; y++)
+            {
+                for (int x = 0; x < map[y].Length; x++)
+                {
+                    if (map[y][x] == 'b' || map[y][x] == 'a')
+                    {
+                        level.AddLevelObject(x, y, map[y][x] == 'b' ? (LevelObjectData)pivot.AddBeat() : pivot.AddArm());
                     }
                 }
             }
