@@ -53,7 +53,7 @@ public class LevelsMenuScreen : MenuScreen
     public override void Init(Canvas parentCanvas)
     {
         base.Init(parentCanvas);
-        m_levels = GetComponentsInChildren<Level>();
+        m_levels = GetComponentsInChildren<Level>(true);
         m_left.Init(this);
         m_right.Init(this);
     }
