@@ -114,6 +114,8 @@ namespace Host
             star.SetActive(false);
 
             Make("UndoController", null, typeof(UndoController));
+            // Outlives the level scenes, so the way back to the menus can still switch the fx off.
+            Make("FxControl", null, typeof(FxControl));
 
             // The keyboard shortcuts R, U and M for the restart, undo and pause buttons.
             var keys = Make("ShortcutCamera", null, typeof(Camera), typeof(RenderMainScene)).GetComponent<RenderMainScene>();

@@ -40,7 +40,7 @@ namespace Host
             return text.ToString();
         }
 
-        /// <summary>The shown texts, buttons, toggles and fields under a UI object.</summary>
+        /// <summary>The shown texts, buttons (with their labels), toggles and fields under a UI object.</summary>
         public static string Items(Transform root)
         {
             var items = new List<string>();
@@ -50,20 +50,29 @@ namespace Host
                 {
                     items.Add(field.name + "=\"" + field.text + "\"");
                 }
-                else if (c is Toggle toggle)
+                else if (c is Selectable selectable)
                 {
-                    items.Add((toggle.isOn ? "[x] " : "[ ] ") + toggle.name);
+                    string label = string.Join(" ", c.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0 && Visible(t)).Select(t => t.text));
+                    string name = c is Toggle toggle ? (toggle.isOn ? "x " : "  ") + c.name : c.name;
+                    items.Add("[" + name + (label.Length > 0 && label != c.name ? " \"" + label + "\"" : "") + Marks(c.GetComponent<Level>()) + (selectable.IsInteractable() ? "" : " (off)") + "]");
                 }
-                else if (c is Selectable selectable && c.GetType() != typeof(InputField))
-                {
-                    items.Add("[" + selectable.name + (selectable.IsInteractable() ? "" : " (off)") + "]");
-                }
-                else if (c is Text label && label.text.Length > 0 && label.GetComponentInParent<InputField>() == null && Visible(label))
+                else if (c is Text label && label.text.Length > 0 && label.GetComponentInParent<Selectable>() == null && Visible(label))
                 {
                     items.Add("\"" + label.text + "\"");
                 }
             }
             return string.Join(" ", items);
+        }
+
+        /// <summary>A level tile's marks: complete, and under par for moves and for loops.</summary>
+        private static string Marks(Level level)
+        {
+            LevelData data = level != null ? level.LevelResource : null;
+            if (data == null)
+            {
+                return "";
+            }
+            return (data.IsComplete ? " done" : "") + (data.IsUnderParMoves() ? " moves-par" : "") + (data.IsUnderParSequencerLoops() ? " loops-par" : "");
         }
 
         private static bool Visible(Graphic graphic)
@@ -145,11 +154,11 @@ namespace Host
                 var cells = Enumerable.Range(0, LevelData.X_SIZE * LevelData.Y_SIZE)
                     .Select(i => new Vector2I(i % LevelData.X_SIZE, i / LevelData.X_SIZE))
                     .Where(p => Ground(level, p) || objects.Any(o => o.Position.Equals(p))).ToList();
-                text.AppendLine("Level \"" + level.LevelData.Name + "\" (" + level.LevelData.name + ")");
                 if (cells.Count == 0)
                 {
                     continue;
                 }
+                text.AppendLine("Level \"" + level.LevelData.Name + "\" (" + level.LevelData.name + ")");
                 int minX = cells.Min(p => p.x), maxX = cells.Max(p => p.x), minY = cells.Min(p => p.y), maxY = cells.Max(p => p.y);
                 text.AppendLine("    " + string.Concat(Enumerable.Range(minX, maxX - minX + 1).Select(x => (char)('0' + x % 10))));
                 for (int y = minY; y <= maxY; y++)

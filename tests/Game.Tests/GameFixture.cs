@@ -62,13 +62,37 @@ namespace Game.Tests
         public static string Screen() { return Run("screen"); }
 
         /// <summary>Runs frames until the condition holds (at most the given game time).</summary>
-        public static void Until(Func<bool> condition, float seconds = 30f)
+        public static void Until(Func<bool> condition, float seconds = 30f, string what = "")
         {
             for (int frame = 0; frame < seconds * 60f && !condition(); frame++)
             {
                 Engine.Step();
             }
-            Assert.True(condition(), "timed out");
+            Assert.True(condition(), "timed out " + what + "\n" + Screen());
+        }
+
+        /// <summary>Boots as the start program does, with the first-run onboarding already done,
+        /// plays the splash (one push) and waits for the main menu.</summary>
+        public static void ToMainMenu()
+        {
+            if (Directory.Exists(SaveFolder))
+            {
+                Directory.Delete(SaveFolder, true);
+            }
+            Directory.CreateDirectory(SaveFolder);
+            File.WriteAllText(Path.Combine(SaveFolder, "Settings.json"), "{\"m_flags\":[{\"Name\":\"OnboardingComplete\",\"Value\":\"1\"}]}");
+            Start(GameStateManager.GameState.Boot, null, false);
+            Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
+            Run("press right");
+            Until(() => Screen().Contains("Menu MainMenu") && !MenuManager.Instance.IsAnimating);
+        }
+
+        /// <summary>Opens a menu screen by clicking the named button and waits for it.</summary>
+        public static string Open(string button, string menu)
+        {
+            Run("click " + button);
+            Until(() => Screen().Contains("Menu " + menu + ":") && !MenuManager.Instance.IsAnimating);
+            return Screen();
         }
 
         /// <summary>Starts a level as the start program does and waits out the splash and countdown.</summary>

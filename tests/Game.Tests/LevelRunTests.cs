@@ -47,7 +47,7 @@ namespace Game.Tests
             Play.Level("Starter1");
             Play.Run("press m", "wait 1");
             Assert.True(LevelController.Instance.Paused);
-            Assert.Contains("Menu PauseMenu: [Resume] \"Resume\" [Restart] \"Restart\" [Exit] \"Exit\"", Play.Screen());
+            Assert.Contains("Menu PauseMenu: [Resume] [Restart] [Exit]", Play.Screen());
             Play.Run("press right", "wait 0.3");
             Assert.Equal(new Vector2I(4, 7), Play.PlayerCell);
             Play.Run("click Resume", "wait 1");
