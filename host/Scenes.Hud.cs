@@ -29,10 +29,18 @@ namespace Host
             return rect;
         }
 
+        /// <summary>A text; a text written as a term ("MainMenu/Play") is localised through I2.</summary>
         public static Text Label(string name, Transform parent, string text)
         {
             var label = Make(name, parent, typeof(Text)).GetComponent<Text>();
-            label.text = text;
+            if (text.Contains("/"))
+            {
+                Set(label.gameObject.AddComponent<I2.Loc.Localize>(), "m_term", text);
+            }
+            else
+            {
+                label.text = text;
+            }
             return label;
         }
 
@@ -41,8 +49,8 @@ namespace Host
         {
             GameObject canvas = Canvas("PauseMenuCanvas", 10, typeof(MenuInitialiser));
             var menu = Make("PauseMenu", canvas.transform, typeof(PauseMenu)).GetComponent<PauseMenu>();
-            Button resume = Button("Resume", menu.transform);
-            Button restart = Button("Restart", menu.transform);
+            Button resume = Button("Resume", menu.transform, label: "PauseMenu/Resume");
+            Button restart = Button("Restart", menu.transform, label: "PauseMenu/Restart");
             Button exit = Button("Exit", menu.transform);
             Set(menu, "m_returnToGameButton", resume);
             Set(menu, "m_restartButton", restart);

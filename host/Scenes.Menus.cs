@@ -79,14 +79,14 @@ namespace Host
             var screen = MenuScreenObject<MainMenuScreen>("MainMenu", canvas);
             Transform items = Make("Items", screen.transform).transform;
             string[] targets = { "Levels", "Settings", "LevelEditor", "Workshop" };
-            string[] labels = { "Play", "Settings", "Level Editor", "Workshop" };
+            string[] labels = { "MainMenu/Play", "MainMenu/Settings", "MainMenu/LevelEditor", "MainMenu/Workshop" };
             var buttons = targets.Select((target, i) =>
             {
                 Button button = Widget<ButtonEx>(target, items, 0f, 160f - 100f * i, 400f, 80f, labels[i]);
                 button.onClick.AddPersistentListener(screen, nameof(MenuScreen.ChangeMenu), target);
                 return button;
             }).ToList();
-            Button quit = Widget<ButtonEx>("Quit", items, 0f, 160f - 100f * targets.Length, 400f, 80f);
+            Button quit = Widget<ButtonEx>("Quit", items, 0f, 160f - 100f * targets.Length, 400f, 80f, "MainMenu/Quit");
             quit.onClick.AddPersistentListener(screen, nameof(MenuScreen.Quit));
             buttons.Add(quit);
             Set(screen, "m_menuItems", buttons.Select(b => (RectTransform)b.transform).ToArray());
@@ -219,8 +219,8 @@ namespace Host
             text.raycastTarget = false;
             Place(text.gameObject, 0f, 100f, 800f, 100f);
             Set(popup, "m_text", text);
-            Set(popup, "m_yesButton", Widget<Button>("Yes", go.transform, -150f, -60f, 200f, 80f));
-            Set(popup, "m_noButton", Widget<Button>("No", go.transform, 150f, -60f, 200f, 80f));
+            Set(popup, "m_yesButton", Widget<Button>("Yes", go.transform, -150f, -60f, 200f, 80f, "Popup/Yes"));
+            Set(popup, "m_noButton", Widget<Button>("No", go.transform, 150f, -60f, 200f, 80f, "Popup/No"));
             Set(popup, "m_blocker", go.GetComponent<CanvasGroup>());
             GameObject spinner = Make("Spinner", go.transform);
             Set(popup, "m_spinner", spinner);
