@@ -29,6 +29,8 @@ namespace Host
             Set(initialiser, "m_defaultMenuScreen", mainMenu);
             Set(initialiser, "m_parentCanvas", canvas.GetComponent<Canvas>());
             Set(initialiser, "m_mainMenu", true);
+
+            PackSelect();
         }
 
         /// <summary>A full-screen menu screen with no animator and, unless the screen says, an empty
@@ -135,9 +137,9 @@ namespace Host
             return screen;
         }
 
-        private static void LevelTile(Transform grid, int x, int y)
+        private static void LevelTile(Transform grid, int x, int y, string prefix = "")
         {
-            GameObject go = Make("Level(" + x + "," + y + ")", grid, typeof(Image), typeof(Level), typeof(LevelButton));
+            GameObject go = Make(prefix + "Level(" + x + "," + y + ")", grid, typeof(Image), typeof(Level), typeof(LevelButton));
             var rect = (RectTransform)go.transform;
             rect.pivot = Vector2.zero;
             Place(go, -450f + 180f * (x - 1), -450f + 180f * (y - 1), 170f, 170f);

@@ -1,0 +1,93 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Stars, pars, unlocks and their save in Settings.json; the Settings screen.</summary>
+    public class ProgressTests
+    {
+        private static int Stars { get { return SaveController.Instance.GetInt(SaveController.Keys.TotalStars); } }
+
+        private static void Complete(params string[] keys)
+        {
+            foreach (string key in keys)
+            {
+                Play.Run("press " + key, "wait 0.3");
+            }
+            Assert.True(LevelController.Instance.GameIsOver);
+        }
+
+        private static void BackToTheMenus()
+        {
+            Play.Until(() => Play.Screen().Contains("LEVEL COMPLETE"));
+            Play.Run("press space");
+            Play.Until(() => Play.Screen().Contains("Menu MainMenu"));
+        }
+
+        [Fact]
+        public void StarsAreAwardedOnceAndProgressIsReadBackOnTheNextStart()
+        {
+            Play.Level("Starter1");
+            Complete("right", "right", "right");
+            int loops = LevelController.Instance.NumSequencerLoops;
+            int expected = 2 + (loops > 0 && loops <= 2 ? 1 : 0);
+            Assert.Equal(expected, Stars);
+            LevelData next = Resources.Load<LevelData>("Levels/Starter2");
+            Assert.True(next.IsUnlocked);
+            Assert.True(next.IsNewUnlock);
+            BackToTheMenus();
+
+            Play.Start(GameStateManager.GameState.InGame, "Starter1", clearSaves: false);
+            Play.Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
+            Assert.Equal(expected, Stars);
+            Assert.True(LevelController.Instance.LevelData.IsComplete);
+            Assert.True(LevelController.Instance.LevelData.IsUnderParMoves());
+            Assert.True(Resources.Load<LevelData>("Levels/Starter2").IsUnlocked);
+            Complete("right", "right", "right");
+            Assert.Equal(expected + (loops > 0 && loops <= 2 ? 0 : LevelController.Instance.LevelData.IsUnderParSequencerLoops() ? 1 : 0), Stars);
+        }
+
+        [Fact]
+        public void OverParGivesOnlyTheCompletionStar()
+        {
+            Play.Level("Starter1");
+            Complete("right", "left", "right", "right", "right");
+            Assert.Equal(5, LevelController.Instance.NumMoves);
+            Assert.Equal(0, LevelController.Instance.LevelData.Pack.TotalStarsMoves);
+            Assert.Equal(1, LevelController.Instance.LevelData.Pack.TotalStarsCompletion);
+            Assert.False(LevelController.Instance.LevelData.IsUnderParMoves());
+        }
+
+        [Fact]
+        public void ResetProgressClearsItAllAfterYes()
+        {
+            Play.ToMainMenu();
+            SaveController.Instance.SetStars(4, false);
+            Resources.Load<LevelData>("Levels/Starter2").Unlock();
+            Play.Open("Settings", "Settings");
+            Play.Run("click Reset", "wait 1");
+            Assert.Contains("Popup: \"Reset all progress?\" [Yes] [No]", Play.Screen());
+            Play.Run("click No", "wait 1");
+            Assert.Equal(4, Stars);
+            Play.Run("click Reset", "wait 1", "click Yes");
+            Play.Until(() => LevelController.Instance.HasGameStarted && LevelController.Instance.LevelData.IsSplash);
+            Assert.Equal(0, Stars);
+            Assert.False(Resources.Load<LevelData>("Levels/Starter2").IsUnlocked);
+            Assert.DoesNotContain("Starter2", File.ReadAllText(Path.Combine(Play.SaveFolder, "Settings.json")));
+        }
+
+        [Fact]
+        public void TheEffectsLevelIsSavedAndTurnsTheBloomOff()
+        {
+            Play.ToMainMenu();
+            Play.Open("Settings", "Settings");
+            Play.Run("click Low", "wait 0.5");
+            Assert.Equal(1, SaveController.Instance.CurrentFxLevel);
+            Assert.Contains("\"Name\": \"CurrentFxLevel\",\n            \"Value\": \"1\"", File.ReadAllText(Path.Combine(Play.SaveFolder, "Settings.json")).Replace("\r", ""));
+            var postFx = Camera.main.GetComponent<PostFx>();
+            Assert.False((bool)typeof(PostFx).GetField("m_bloomEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(postFx));
+            Assert.Contains("[x Low] [  Medium] [  High]", Play.Screen());
+        }
+    }
+}
