@@ -111,13 +111,15 @@ namespace Host
             return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
         }
 
-        /// <summary>An active object by name, or by a path of names ("Parent/Child").</summary>
+        /// <summary>An active object by name, or by a path of names ("Parent/Child"), or else a shown
+        /// text (such as a level list entry's name).</summary>
         public static GameObject Find(string name)
         {
             string[] path = name.Split('/');
             GameObject found = UnityEngine.Object.FindObjectsOfType<Transform>()
                 .Select(t => t.gameObject)
-                .FirstOrDefault(g => Matches(g.transform, path));
+                .FirstOrDefault(g => Matches(g.transform, path))
+                ?? UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.text == name)?.gameObject;
             if (found == null)
             {
                 throw new ArgumentException("No active object named '" + name + "'");
