@@ -11,7 +11,7 @@ namespace Host
         /// <summary>
         /// The menus: one canvas whose MenuInitialiser registers the five screens (named as the code
         /// passes them to ChangeMenu) and opens MainMenu, and the yes/no popup the Settings and
-        /// LevelEditor screens share.
+        /// LevelEditor screens share; then the pack select canvas (Scenes.Packs.cs).
         /// </summary>
         private static void BuildMenus()
         {

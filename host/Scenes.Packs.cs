@@ -56,7 +56,7 @@ namespace Host
             Set(controller, "m_fxLevelOff", off);
             Widget<Button>("ToggleEffects", canvas.transform, -800f, -320f, 240f, 60f, "Effects").onClick.AddPersistentListener(controller, nameof(LevelSelectController.ToggleEffectsPressed));
 
-            GameObject debug = Make("DebugButtons", canvas.transform);
+            GameObject debug = Make("LegacyDebugButtons", canvas.transform);
             Widget<Button>("DebugUnlockAll", debug.transform, -800f, -400f, 240f, 60f, "Unlock all").onClick.AddPersistentListener(controller, nameof(LevelSelectController.UnlockAll));
             Widget<Button>("DebugAddStars", debug.transform, -800f, -480f, 240f, 60f, "Add 5 stars").onClick.AddPersistentListener(controller, nameof(LevelSelectController.AddStars), 5);
             Set(controller, "m_debugButtons", debug);

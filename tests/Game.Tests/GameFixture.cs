@@ -45,6 +45,9 @@ namespace Game.Tests
             {
                 Directory.Delete(SaveFolder, true);
             }
+            // As on a new start of the program, the game's static flags begin unset.
+            typeof(LevelEditorMenuScreen).GetProperty("IsActive").GetSetMethod(true).Invoke(null, new object[] { false });
+            typeof(Popup).GetProperty("Visible").GetSetMethod(true).Invoke(null, new object[] { false });
             GameHost.Start(state, level);
         }
 
