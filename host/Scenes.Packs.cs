@@ -29,6 +29,12 @@ namespace Host
                     LevelTile(grid.transform, x, y, "Legacy");
                 }
             }
+            // Tiles rest as Level.Reset leaves them, off until a pack is loaded into the grid, so
+            // the menus' arrow keys do not land on the unseen grid.
+            foreach (LevelButton tile in grid.GetComponentsInChildren<LevelButton>(true))
+            {
+                tile.interactable = false;
+            }
             var selected = Make("LegacySelectedLevel", grid.transform, typeof(SelectedLevel)).GetComponent<SelectedLevel>();
             ((RectTransform)selected.transform).pivot = Vector2.zero;
             Place(selected.gameObject, -450f, -450f, 170f, 170f);
@@ -142,8 +148,8 @@ namespace Host
             Text nameText = Label("Name", t, "");
             nameText.gameObject.AddComponent<I2.Loc.Localize>().LocalizeEvent.AddPersistentListener(button, nameof(PackButton.OnLocalise));
             Set(button, "m_nameText", nameText);
-            Set(button, "m_unlockedText", Term(Label("Unlocked", t, ""), "Pack/Unlocked"));
-            Set(button, "m_comingSoonText", Term(Label("ComingSoon", t, ""), "Pack/ComingSoon"));
+            Set(button, "m_unlockedText", Label("Unlocked", t, "Pack/Unlocked"));
+            Set(button, "m_comingSoonText", Label("ComingSoon", t, "Pack/ComingSoon"));
             Set(button, "m_buyText", Label("Buy", t, ""));
 
             GameObject starCost = Make("StarCost", t, typeof(CanvasGroup));
@@ -178,13 +184,6 @@ namespace Host
                 text.raycastTarget = false;
             }
             return prefab;
-        }
-
-        /// <summary>A text whose I2 term fills it.</summary>
-        private static Text Term(Text text, string term)
-        {
-            Set(text.gameObject.AddComponent<I2.Loc.Localize>(), "m_term", term);
-            return text;
         }
     }
 }
