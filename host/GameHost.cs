@@ -115,10 +115,9 @@ namespace Host
         /// text (such as a level list entry's name).</summary>
         public static GameObject Find(string name)
         {
-            string[] path = name.Split('/');
             GameObject found = UnityEngine.Object.FindObjectsOfType<Transform>()
                 .Select(t => t.gameObject)
-                .FirstOrDefault(g => Matches(g.transform, path))
+                .FirstOrDefault(g => g.name == name || PathOf(g.transform).EndsWith("/" + name))
                 ?? UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.text == name)?.gameObject;
             if (found == null)
             {
@@ -127,16 +126,9 @@ namespace Host
             return found;
         }
 
-        private static bool Matches(Transform t, string[] path)
+        private static string PathOf(Transform t)
         {
-            for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
-            {
-                if (t == null || t.gameObject.name != path[i])
-                {
-                    return false;
-                }
-            }
-            return true;
+            return t.parent == null ? t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;
         }
 
         /// <summary>A mouse click on the object: pointer down, up and click to the handlers above it.</summary>

@@ -66,6 +66,16 @@ namespace Host
             Widget<Button>("DebugUnlockAll", debug.transform, -800f, -400f, 240f, 60f, "Unlock all").onClick.AddPersistentListener(controller, nameof(LevelSelectController.UnlockAll));
             Widget<Button>("DebugAddStars", debug.transform, -800f, -480f, 240f, 60f, "Add 5 stars").onClick.AddPersistentListener(controller, nameof(LevelSelectController.AddStars), 5);
             Set(controller, "m_debugButtons", debug);
+            NotNavigable(canvas);
+        }
+
+        /// <summary>The pack panels are used with the pointer; the menus' arrow keys do not reach them.</summary>
+        private static void NotNavigable(GameObject root)
+        {
+            foreach (Selectable selectable in root.GetComponentsInChildren<Selectable>(true))
+            {
+                selectable.navigation = new Navigation { mode = Navigation.Mode.None };
+            }
         }
 
         /// <summary>
@@ -183,6 +193,7 @@ namespace Host
             {
                 text.raycastTarget = false;
             }
+            NotNavigable(prefab);
             return prefab;
         }
     }

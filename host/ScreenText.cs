@@ -44,19 +44,24 @@ namespace Host
         public static string Items(Transform root)
         {
             var items = new List<string>();
-            foreach (Component c in root.GetComponentsInChildren<Component>())
+            foreach (Transform t in root.GetComponentsInChildren<Transform>())
             {
-                if (c is InputField field)
+                if (!t.GetComponentsInParent<CanvasGroup>().All(g => !g.enabled || g.alpha > 0f))
+                {
+                    continue;
+                }
+                Selectable selectable = t.GetComponent<Toggle>() ?? t.GetComponent<InputField>() ?? (Selectable)t.GetComponent<Selectable>();
+                if (selectable is InputField field)
                 {
                     items.Add(field.name + "=\"" + field.text + "\"");
                 }
-                else if (c is Selectable selectable)
+                else if (selectable != null)
                 {
-                    string label = string.Join(" ", c.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0 && Visible(t)).Select(t => t.text));
-                    string name = c is Toggle toggle ? (toggle.isOn ? "x " : "  ") + c.name : c.name;
-                    items.Add("[" + name + (label.Length > 0 && label != c.name ? " \"" + label + "\"" : "") + Marks(c.GetComponent<Level>()) + (selectable.IsInteractable() ? "" : " (off)") + "]");
+                    string label = string.Join(" ", t.GetComponentsInChildren<Text>().Where(x => x.text.Length > 0 && Visible(x)).Select(x => x.text));
+                    string name = selectable is Toggle toggle ? (toggle.isOn ? "x " : "  ") + t.name : t.name;
+                    items.Add("[" + name + (label.Length > 0 && label != t.name ? " \"" + label + "\"" : "") + Marks(t.GetComponent<Level>()) + (selectable.IsInteractable() ? "" : " (off)") + "]");
                 }
-                else if (c is Text label && label.text.Length > 0 && label.GetComponentInParent<Selectable>() == null && Visible(label))
+                else if (t.GetComponent<Text>() is Text label && label.text.Length > 0 && label.GetComponentInParent<Selectable>() == null && Visible(label))
                 {
                     items.Add("\"" + label.text + "\"");
                 }

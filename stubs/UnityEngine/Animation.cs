@@ -59,7 +59,8 @@ namespace UnityEngine
         /// <summary>One clip a state; the first is the default state.</summary>
         public AnimationClip[] animationClips { get; internal set; } = new AnimationClip[0];
 
-        /// <summary>Reads a controller file: {"states":[{"name","length","loop","events":[{"time","function","string"}]}],"behaviours":["TypeName"]}.</summary>
+        /// <summary>Reads a controller file: {"states":[{"name","length","loop","events":[{"time","function","string"}]}],"behaviours":["TypeName"]}.
+        /// The first state is the default one; the behaviours sit on the other states.</summary>
         internal static RuntimeAnimatorController Parse(string name, string json)
         {
             JObject data = JObject.Parse(json);
@@ -235,9 +236,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Sends OnStateExit for the state being left; the behaviours sit on the animation
+        /// states, not on the first (default, idle) state.</summary>
         private void Exit()
         {
-            if (m_state == null)
+            if (m_state == null || m_state == m_Controller.animationClips[0])
             {
                 return;
             }

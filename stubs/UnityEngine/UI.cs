@@ -89,11 +89,22 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>How a selectable is reached with the keyboard: automatically by position, or not at all.</summary>
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Automatic = 3 }
+
+        public Mode mode { get; set; }
+
+        public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
+    }
+
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         private static readonly List<Selectable> s_all = new List<Selectable>();
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         private bool m_selected, m_pressed, m_hovered;
         private SelectionState m_state;
 
@@ -116,6 +127,8 @@ namespace UnityEngine.UI
         }
 
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; Transition(true); } }
+
+        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 
         public bool IsInteractable()
         {
@@ -153,12 +166,16 @@ namespace UnityEngine.UI
         /// <summary>Automatic navigation: the interactable selectable most in the direction and nearest.</summary>
         private Selectable FindSelectable(Vector3 dir)
         {
+            if (m_Navigation.mode == Navigation.Mode.None)
+            {
+                return null;
+            }
             Vector3 from = transform.position;
             Selectable best = null;
             float bestScore = float.NegativeInfinity;
             foreach (Selectable other in s_all)
             {
-                if (other == this || !other.IsInteractable() || !other.isActiveAndEnabled)
+                if (other == this || !other.IsInteractable() || !other.isActiveAndEnabled || other.m_Navigation.mode == Navigation.Mode.None)
                 {
                     continue;
                 }
