@@ -74,16 +74,18 @@ namespace Game.Tests
             Assert.True(condition(), "timed out " + what + "\n" + Screen());
         }
 
-        /// <summary>Boots as the start program does, with the first-run onboarding already done,
+        /// <summary>Boots as the start program does, with the first-run onboarding already done and the
+        /// given stars saved,
         /// plays the splash (one push) and waits for the main menu.</summary>
-        public static void ToMainMenu()
+        public static void ToMainMenu(int stars = 0)
         {
             if (Directory.Exists(SaveFolder))
             {
                 Directory.Delete(SaveFolder, true);
             }
             Directory.CreateDirectory(SaveFolder);
-            File.WriteAllText(Path.Combine(SaveFolder, "Settings.json"), "{\"m_flags\":[{\"Name\":\"OnboardingComplete\",\"Value\":\"1\"}]}");
+            File.WriteAllText(Path.Combine(SaveFolder, "Settings.json"),
+                "{\"m_flags\":[{\"Name\":\"OnboardingComplete\",\"Value\":\"1\"},{\"Name\":\"TotalStars\",\"Value\":\"" + stars + "\"}]}");
             Start(GameStateManager.GameState.Boot, null, false);
             Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
             Run("press right");
