@@ -27,12 +27,6 @@ namespace GartaVel
             get { return false; }
         }
 
-        /// <summary>The index of the centred child.</summary>
-        public int CurrentIndex
-        {
-            get { return m_index; }
-        }
-
         /// <summary>
         /// Moves to the next child (down) or the previous one (up), wrapping round at the ends.
         /// </summary>

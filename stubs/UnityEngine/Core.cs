@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
 
@@ -60,8 +59,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, message?.ToString() ?? "Null"); }
-
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
         public static void LogWarning(object message) { Write(LogType.Warning, message?.ToString() ?? "Null"); }
 
@@ -242,10 +239,6 @@ namespace UnityEngine
     /// <summary>Immediate-mode drawing; nothing is drawn here.</summary>
     public sealed class GL
     {
-        public const int LINES = 1;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
-
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Vertex3(float x, float y, float z) { }

@@ -31,8 +31,6 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_Argument = argument });
         }
 
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-
         protected void InvokePersistent(object[] dynamicArgs)
         {
             foreach (PersistentCall call in m_PersistentCalls.ToList())

@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
 
-        public int GetInstanceID() { return m_instanceId; }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && m_destroyed; }

@@ -19,8 +19,6 @@ namespace UnityEngine
             set { m_Material = value; }
         }
 
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
     }
 

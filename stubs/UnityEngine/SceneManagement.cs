@@ -75,8 +75,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(s_loaded.FirstOrDefault(s => s.Name == name || s.Path == name));
         }
 
-        public static Scene GetActiveScene() { return new Scene(ActiveSceneData); }
-
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded)

@@ -48,7 +48,6 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Text : MaskableGraphic
@@ -109,8 +108,6 @@ namespace UnityEngine.UI
         private SelectionState m_state;
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
-
-        public static List<Selectable> allSelectables { get { return s_all; } }
 
         public bool interactable
         {
@@ -411,7 +408,6 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() { return m_toggles.Any(t => t.isOn); }
 
-        public IEnumerable<Toggle> ActiveToggles() { return m_toggles.Where(t => t.isOn); }
     }
 
     /// <summary>Text is typed by the host: ActivateInputField, set text, DeactivateInputField (sends onEndEdit).</summary>
@@ -456,8 +452,6 @@ namespace UnityEngine.UI
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
 
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
