@@ -38,7 +38,8 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> SceneObjects { get { return s_objects.Where(g => !g.m_destroyed && g.m_scene != null && !g.m_scene.IsAsset).ToList(); } }
 
-        /// <summary>Destroys every object and forgets every scene, coroutine and input state (a fresh player).</summary>
+        /// <summary>Destroys every object and forgets every scene, loaded resource, coroutine and input
+        /// state (a fresh player).</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_objects.Where(g => g.transform.parent == null).ToList())
@@ -54,14 +55,8 @@ namespace UnityEngine
             AudioSource.s_all.Clear();
             Animator.s_all.Clear();
             SceneManager.Reset();
-            foreach (Action reset in ResetHooks)
-            {
-                reset();
-            }
+            Resources.Reset();
         }
-
-        /// <summary>Static state of other stand-ins to clear on Reset.</summary>
-        public static readonly List<Action> ResetHooks = new List<Action>();
 
         /// <summary>Runs one frame.</summary>
         public static void Step()

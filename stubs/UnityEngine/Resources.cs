@@ -18,6 +18,8 @@ namespace UnityEngine
     {
         private static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
 
+        internal static void Reset() { s_loaded.Clear(); }
+
         /// <summary>The folder the game's data files are copied to.</summary>
         public static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
