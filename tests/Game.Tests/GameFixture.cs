@@ -114,8 +114,8 @@ namespace Game.Tests
             return LevelController.Instance.RuntimeLevel.GetObjects(x, y).OfType<T>().FirstOrDefault();
         }
 
-        /// <summary>A user level from a map ('.' ground, P player, C crate, T target, O pivot, b its beat,
-        /// a its arm), saved as a .level file.</summary>
+        /// <summary>A user level from a map ('.' ground, P player, C crate, c a crate in one chord with
+        /// the other c crates, T target, O pivot, b its beat, a its arm), saved as a .level file.</summary>
         public static string UserLevel(string name, params string[] map)
         {
             var level = ScriptableObject.CreateInstance<LevelData>();
@@ -123,6 +123,7 @@ namespace Game.Tests
             level.ParMoves = 10;
             level.ParSequencerLoops = 4;
             PivotLevelObjectData pivot = null;
+            LevelData.Chord chord = null;
             for (int y = 0; y < map.Length; y++)
             {
                 for (int x = 0; x < map[y].Length; x++)
@@ -136,9 +137,14 @@ namespace Game.Tests
                     {
                         level.AddLevelObject(x, y, new LevelObjectData { ObjectType = LevelObjectData.Type.Player });
                     }
-                    if (c == 'C')
+                    if (c == 'C' || c == 'c')
                     {
-                        level.AddLevelObject(x, y, new CrateLevelObjectData { ObjectType = LevelObjectData.Type.Crate });
+                        var crate = new CrateLevelObjectData { ObjectType = LevelObjectData.Type.Crate };
+                        level.AddLevelObject(x, y, crate);
+                        if (c == 'c')
+                        {
+                            (chord ??= level.MakeChord()).Ids.Add(crate.Id);
+                        }
                     }
                     if (c == 'T')
                     {
