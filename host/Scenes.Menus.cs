@@ -137,15 +137,17 @@ namespace Host
             return screen;
         }
 
+        /// <summary>A level tile; the Levels screen's navigate as LevelButtons, the legacy grid's are
+        /// plain buttons (LevelButton finds its neighbours on the Levels screen).</summary>
         private static void LevelTile(Transform grid, int x, int y, string prefix = "")
         {
-            GameObject go = Make(prefix + "Level(" + x + "," + y + ")", grid, typeof(Image), typeof(Level), typeof(LevelButton));
+            GameObject go = Make(prefix + "Level(" + x + "," + y + ")", grid, typeof(Image), typeof(Level), prefix == "" ? typeof(LevelButton) : typeof(Button));
             var rect = (RectTransform)go.transform;
             rect.pivot = Vector2.zero;
             Place(go, -450f + 180f * (x - 1), -450f + 180f * (y - 1), 170f, 170f);
             Animator(go, "MenuTile");
             var level = go.GetComponent<Level>();
-            Set(level, "m_button", go.GetComponent<LevelButton>());
+            Set(level, "m_button", go.GetComponent<Button>());
             Set(level, "m_image", go.GetComponent<Image>());
             Set(level, "m_xText", Label("X", go.transform, ""));
             Set(level, "m_yText", Label("Y", go.transform, ""));

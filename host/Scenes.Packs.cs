@@ -21,6 +21,8 @@ namespace Host
             var controller = canvas.GetComponent<LevelSelectController>();
 
             GameObject grid = Make("LegacyGrid", canvas.transform, typeof(CanvasGroup));
+            // The legacy grid is never shown on PC (nothing fades it in), so the pointer goes through it.
+            grid.GetComponent<CanvasGroup>().blocksRaycasts = false;
             Place(grid, 0f, 0f, 900f, 900f);
             for (int y = 1; y <= 5; y++)
             {
