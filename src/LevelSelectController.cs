@@ -551,8 +551,8 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
 
                 // Stars are awarded one at a time. The callback clears 'waiting', and the inner
                 // loop yields until it does, so no new ping starts before the previous one has
-                // finished. The loop stops at m_packCompleteBonusStars - 1; with the default of 5,
-                // four stars are added.
+                // finished. The test runs before each wait, so the last ping starts as the count
+                // reaches m_packCompleteBonusStars - 1; with the default of 5, five stars are added.
                 while (numStars < m_packCompleteBonusStars - 1)
                 {
                     while (waiting)

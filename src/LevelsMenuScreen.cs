@@ -326,7 +326,8 @@ public class LevelsMenuScreen : MenuScreen
             ProgressController pc = Singleton<ProgressController>.Instance;
             bool waiting = false;
             // Plays one star ping at a time, waiting for each callback before starting the next.
-            // The loop runs m_packCompleteBonusStars - 1 times, so the default of 5 gives 4 stars.
+            // The test runs before each wait, so the last ping starts as the count reaches
+            // m_packCompleteBonusStars - 1: the default of 5 gives 5 stars.
             while (numStars < m_packCompleteBonusStars - 1)
             {
                 while (waiting)

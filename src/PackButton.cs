@@ -222,6 +222,8 @@ public abstract class PackButton : MonoBehaviour
 
         RefreshIAP();
 
+        m_starCostLocalize = m_starCostText.GetComponent<I2.Loc.Localize>();
+
         Reset();
 
         m_selected.SetActive(false);
@@ -240,8 +242,6 @@ public abstract class PackButton : MonoBehaviour
         }
 
         m_button.onClick.AddListener(OnButtonClicked);
-
-        m_starCostLocalize = m_starCostText.GetComponent<I2.Loc.Localize>();
     }
 
     public void SetSelected(bool selected, bool playFx)

@@ -194,6 +194,9 @@ namespace UnityEngine
             m_pending = null;
         }
 
+        /// <summary>A disabled animator lets its behaviours go; it gets new ones when it is enabled again.</summary>
+        private void OnDisable() { m_behaviours = null; }
+
         /// <summary>Applies a pending Play, then moves the state on; the frame loop calls it after Update.</summary>
         public void Update(float deltaTime)
         {

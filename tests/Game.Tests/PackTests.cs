@@ -17,7 +17,7 @@ namespace Game.Tests
             Play.ToMainMenu(stars: 7);
             Play.Run("click ShowLevelPacks", "wait 1", "click LevelPacksNext", "wait 1");
             string screen = Play.Screen();
-            Assert.True(screen.Contains("Pack/Advanced \"Advanced can unlock"), screen);
+            Assert.True(screen.Contains("Pack/Advanced \"Advanced Unlock for 6 can unlock"), screen);
             Play.Run("click LevelPacks/Pack/Advanced", "wait 1");
             Assert.True(Advanced.IsFlagSet(Pack.Flags.Unlocked));
             Assert.Equal(1, Stars);
@@ -59,12 +59,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBadgesShowWhenAPackCanBeBought()
+        public void TheBadgesShowWhenAPackCanBeBoughtAndTheCostFromTheFirstShowing()
         {
             Play.ToMainMenu(stars: 3);
             var badges = Object.FindObjectsOfType<Notification>();
             Assert.Contains(badges, b => b.name == "ThemesBadge" || b.transform.parent.name == "ShowThemePacks");
             Assert.DoesNotContain(badges, b => b.transform.parent.name == "ShowLevelPacks");
+            Play.Run("click ShowLevelPacks", "wait 1");
+            Assert.Contains("[  Pack/Advanced \"Advanced Earn 6 to unlock", Play.Screen());
         }
 
         [Fact]

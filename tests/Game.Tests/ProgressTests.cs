@@ -89,5 +89,36 @@ namespace Game.Tests
             Assert.False((bool)typeof(PostFx).GetField("m_bloomEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(postFx));
             Assert.Contains("[x Low] [  Medium] [  High]", Play.Screen());
         }
+
+        [Fact]
+        public void FinishingTheLastLevelOfAPackGivesTheBonusOnce()
+        {
+            Play.ToMainMenu();
+            LevelData last = Resources.Load<LevelData>("Levels/Starter25");
+            foreach (LevelPack.Level level in last.Pack.Levels)
+            {
+                level.SetFlag(LevelPack.Level.Flags.Unlocked);
+                level.CompleteCount = level.LevelData == last ? 0 : 1;
+            }
+            SaveController.Instance.SavePackData(last.Pack);
+            int packCompletes = 0;
+            EventManager.Instance.RegisterEventCallback(EventManager.Event.PackComplete, _ => packCompletes++);
+            foreach (int run in new[] { 1, 2 })
+            {
+                Play.Open("Levels", "Levels");
+                Play.Run("wait 2", "click Level(5,5)");
+                Play.Until(() => LevelController.Instance.LevelData == last && LevelController.Instance.HasGameStarted);
+                Complete("up", "left", "left", "down", "left", "up");
+                int stars = Stars;
+                Play.Until(() => Play.Screen().Contains("LEVEL COMPLETE"));
+                Play.Run("press space");
+                Play.Until(() => Play.Screen().Contains("[Level(5,5) \"5 5\" done") && !MenuManager.Instance.IsAnimating, what: "back on Levels");
+                Play.Run("wait 5");
+                Assert.Equal(1, packCompletes);
+                Assert.Equal(run == 1 ? stars + 5 : stars, Stars);
+                Play.Run("click Back");
+                Play.Until(() => Play.Screen().Contains("Menu MainMenu") && !MenuManager.Instance.IsAnimating);
+            }
+        }
     }
 }
