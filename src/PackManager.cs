@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Collections.Generic;
 using Prime31.ZestKit;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -117,9 +119,38 @@ public class PackManager : Singleton<PackManager>
             LevelSelectController levelSelectController = LevelSelectController.Instance;
             if (levelSelectController != null)
             {
+                GameObject selected = EventSystem.current.currentSelectedGameObject;
                 levelSelectController.LoadLevelPack(SelectedLevelPack, source);
+                StartCoroutine(KeepSelection(levelSelectController, selected));
             }
         }
+    }
+
+    /// <summary>
+    /// The level grid's refresh ends by selecting one of its own levels, which are not shown on
+    /// PC. The selection goes back to the control that had it or, when that was in the pack panel
+    /// that has now closed, to the shown menu's default item.
+    /// </summary>
+    private IEnumerator KeepSelection(LevelSelectController levelSelectController, GameObject selected)
+    {
+        while (levelSelectController != null && levelSelectController.RefreshingLevelButtons)
+        {
+            yield return null;
+        }
+
+        EventSystem eventSystem = EventSystem.current;
+        if (levelSelectController == null || eventSystem.currentSelectedGameObject == null
+            || eventSystem.currentSelectedGameObject.GetComponentInParent<LevelSelectController>() != levelSelectController)
+        {
+            yield break;
+        }
+
+        if (selected == null || !selected.activeInHierarchy || selected.GetComponentInParent<ShowHidePackSelect>() != null)
+        {
+            MenuScreen menuScreen = FindObjectOfType<MenuScreen>();
+            selected = menuScreen != null ? menuScreen.DefaultMenuItem : null;
+        }
+        eventSystem.SetSelectedGameObject(selected);
     }
 
     /// <summary>

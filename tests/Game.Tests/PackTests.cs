@@ -82,5 +82,23 @@ namespace Game.Tests
             Play.Run("click ToggleEffects", "wait 0.5");
             Assert.Equal(fx % 3 + 1, SaveController.Instance.CurrentFxLevel);
         }
+
+        [Fact]
+        public void AfterAPackOrAThemeIsChosenByKeysTheFocusIsOnAShownControl()
+        {
+            Play.ToMainMenu(stars: 9);
+            Play.Run("click ShowLevelPacks", "wait 1", "click LevelPacksNext", "wait 1", "select LevelPacks/Pack/Advanced", "press enter", "wait 4");
+            Assert.True(Advanced.IsFlagSet(Pack.Flags.Unlocked));
+            Play.Run("click ShowThemePacks", "wait 1", "click ThemePacksNext", "wait 1", "select ThemePacks/Neon", "press enter", "wait 4");
+            Assert.Equal("Neon", SaveController.Instance.GetString(SaveController.Keys.CurrentThemePack));
+            Assert.Contains("Selected: Levels", Play.Screen());
+            Play.Run("press down", "wait 0.3", "press enter");
+            Play.Until(() => Play.Screen().Contains("Menu Settings:") && !MenuManager.Instance.IsAnimating);
+            Play.Run("press down", "wait 0.3", "press left", "wait 4");
+            Assert.Equal("Classic", SaveController.Instance.GetString(SaveController.Keys.CurrentThemePack));
+            Assert.Contains("Selected: Theme", Play.Screen());
+            Play.Run("press down", "wait 0.3", "press enter", "wait 1");
+            Assert.Contains("Popup: \"Reset all progress?\"", Play.Screen());
+        }
     }
 }
