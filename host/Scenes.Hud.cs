@@ -83,7 +83,10 @@ namespace Host
             Set(hud, "m_loops", loops);
             Set(hud, "m_countdown", Label("Countdown", root, "4"));
 
-            RectTransform buttons = Place(Make("Buttons", root), -700f, 0f, 200f, 600f);
+            // Anchored at the root's left edge, from which HudManager slides them off screen.
+            RectTransform buttons = (RectTransform)Make("Buttons", root).transform;
+            buttons.anchorMin = buttons.anchorMax = new Vector2(0f, 0.5f);
+            Place(buttons.gameObject, 100f, 0f, 200f, 600f);
             Set(hud, "m_buttons", buttons);
             Button undo = Make("Undo", buttons, typeof(Text), typeof(Button), typeof(ButtonAnimator), typeof(ButtonEnabler), typeof(EventTrigger)).GetComponent<Button>();
             undo.GetComponent<Text>().text = "Undo";
@@ -103,6 +106,9 @@ namespace Host
             Button pause = Button("Pause", buttons, hud, nameof(HudManager.Pause));
             Set(pause.gameObject.AddComponent<ButtonEnabler>(), "m_buttonType", ButtonEnabler.ButtonTypeEnum.MainMenu);
             Set(hud, "m_exitButton", pause);
+            // The buttons slide in when a level's game starts and out at its end.
+            Responder(canvas, EventManager.Event.GameStarted, hud, nameof(HudManager.ShowButtons));
+            Responder(canvas, EventManager.Event.GameOver, hud, nameof(HudManager.HideButtons));
 
             GameObject gameOver = Make("LevelComplete", root, typeof(ShareController));
             Text message = Label("Message", gameOver.transform, "Level complete! Press any key");

@@ -108,6 +108,11 @@ namespace Host
             {
                 parts.Add("stars " + Field<Text>(progress, "m_starsText").text);
             }
+            RectTransform buttons = Field<RectTransform>(hud, "m_buttons");
+            if (buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width)
+            {
+                parts.Add(Items(buttons));
+            }
             Text countdown = Field<Text>(hud, "m_countdown");
             if (countdown.gameObject.activeInHierarchy)
             {

@@ -65,5 +65,19 @@ namespace Game.Tests
             Assert.Equal(new Vector2I(4, 6), Play.PlayerCell);
             Assert.False(UndoButtonEnabled);
         }
+
+        [Fact]
+        public void TheHudButtonsAreShownInALevelAndUndoAndPauseWithThePointer()
+        {
+            Play.Level("Starter3");
+            Play.Run("wait 1");
+            Assert.Contains("[Undo] [Restart] [Pause]", Play.Screen());
+            Play.Run("press right", "wait 0.3", "press left", "wait 0.3");
+            Play.Run("pointer Undo", "pointer down", "wait 0.2", "pointer up", "wait 1");
+            Assert.Equal(new Vector2I(5, 6), Play.PlayerCell);
+            Assert.Contains("moves 1/6", Play.Screen());
+            Play.Run("click Pause", "wait 1");
+            Assert.True(LevelController.Instance.Paused);
+        }
     }
 }
