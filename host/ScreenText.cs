@@ -33,6 +33,10 @@ namespace Host
                     text.AppendLine(canvas.name + ": " + items);
                 }
             }
+            foreach (Animator panel in Object.FindObjectsOfType<Animator>().Where(a => a.runtimeAnimatorController?.name == "InputHint" && a.GetCurrentAnimatorStateInfo(0).IsName("Show")))
+            {
+                text.AppendLine("Input hint: " + string.Join(" ", panel.GetComponentsInChildren<Text>().Select(t => "\"" + t.text + "\"")));
+            }
             Hud(text);
             Level(text);
             GameObject selected = EventSystem.current?.currentSelectedGameObject;
@@ -95,7 +99,8 @@ namespace Host
             var parts = new List<string>();
             foreach (ProgressBar bar in hud.GetComponentsInChildren<ProgressBar>())
             {
-                parts.Add(bar.ProgressType + " " + (bar.Hidden ? "hidden" : Mathf.RoundToInt(Fill(bar) * 100f) + "%"));
+                parts.Add(bar.ProgressType + " " + (bar.Hidden ? "hidden" : Mathf.RoundToInt(Fill(bar) * 100f) + "%")
+                    + string.Concat(bar.GetComponentsInChildren<HintReparenter>().Select(h => " \"" + h.GetComponent<Text>().text + "\"")));
             }
             LevelController level = LevelController.Instance;
             if (level != null && level.LevelData != null)
@@ -112,6 +117,10 @@ namespace Host
             if (buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width)
             {
                 parts.Add(Items(buttons));
+            }
+            if (PlayerController.Instance != null && !PlayerController.Instance.IsInputEnabled)
+            {
+                parts.Add("input off");
             }
             Text countdown = Field<Text>(hud, "m_countdown");
             if (countdown.gameObject.activeInHierarchy)

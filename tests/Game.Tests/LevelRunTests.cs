@@ -157,5 +157,26 @@ namespace Game.Tests
             Assert.Contains("Insufficint samples provided for DrumSounds", output);
             Assert.Contains("Level \"Starter 1\"", output);
         }
+
+        [Fact]
+        public void TheOnboardingHintsAWrongKeyAndRevealsTheSecondCrateWithInputOff()
+        {
+            Play.Level("Onboarding1");
+            string screen = Play.Screen();
+            Assert.Contains("Moves 100% \"Fewer moves earn a star\"", screen);
+            Assert.DoesNotContain("Crate (6, 8)", screen);
+            Play.Run("press up", "wait 0.4");
+            Assert.Contains("Input hint: \"Use the arrow keys: press right\"", Play.Screen());
+            Play.Run("press down", "wait 0.4", "press right", "wait 0.4");
+            Assert.DoesNotContain("Input hint", Play.Screen());
+            Play.Run("press right", "wait 0.4", "press right", "wait 0.2");
+            screen = Play.Screen();
+            Assert.Contains("Crate (6, 8)", screen);
+            Assert.Contains("input off", screen);
+            Play.Run("press down", "wait 0.4");
+            Assert.Equal(new Vector2I(7, 6), Play.PlayerCell);
+            Play.Run("wait 1.5", "press down", "wait 0.4");
+            Assert.Equal(new Vector2I(7, 7), Play.PlayerCell);
+        }
     }
 }

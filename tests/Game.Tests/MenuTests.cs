@@ -16,7 +16,9 @@ namespace Game.Tests
             Play.Run("press right");
             Play.Until(() => LevelController.Instance.LevelData.name == "Onboarding1" && LevelController.Instance.HasGameStarted);
             Assert.Contains("LevelHints: \"Push the crates onto the targets\"", Play.Screen());
-            foreach (string key in new[] { "right", "right", "right", "down", "left", "left", "down", "right", "right" })
+            // Input is off while the second crate is revealed.
+            Play.Run("press right", "wait 0.3", "press right", "wait 0.3", "press right", "wait 2");
+            foreach (string key in new[] { "down", "left", "left", "down", "right", "right" })
             {
                 Play.Run("press " + key, "wait 0.3");
             }
@@ -24,6 +26,7 @@ namespace Game.Tests
             Play.Run("press space");
             Play.Until(() => Play.Screen().Contains("Menu MainMenu"));
             Assert.Equal(1, SaveController.Instance.GetInt(SaveController.Keys.OnboardingComplete));
+            Assert.Empty(Object.FindObjectsOfType<HintReparenter>());
 
             // The next start goes from the splash straight to the main menu.
             Play.Start(GameStateManager.GameState.Boot, null, false);
