@@ -106,7 +106,9 @@ namespace Host
             Button pause = Button("Pause", buttons, hud, nameof(HudManager.Pause));
             Set(pause.gameObject.AddComponent<ButtonEnabler>(), "m_buttonType", ButtonEnabler.ButtonTypeEnum.MainMenu);
             Set(hud, "m_exitButton", pause);
-            // The buttons slide in when a level's game starts and out at its end.
+            // The buttons slide in when a level's game starts and out at its end; they are parked
+            // off screen once the systems are up, so their ButtonEnablers follow every level.
+            Responder(canvas, EventManager.Event.SystemInitialised, hud, nameof(HudManager.HideButtons));
             Responder(canvas, EventManager.Event.GameStarted, hud, nameof(HudManager.ShowButtons));
             Responder(canvas, EventManager.Event.GameOver, hud, nameof(HudManager.HideButtons));
 

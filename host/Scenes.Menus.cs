@@ -34,14 +34,16 @@ namespace Host
         }
 
         /// <summary>A full-screen menu screen with no animator and, unless the screen says, an empty
-        /// background.</summary>
+        /// background in the theme's background colour.</summary>
         private static T MenuScreenObject<T>(string name, Transform canvas, bool emptyBackground = true) where T : MenuScreen
         {
             var screen = Make(name, canvas, typeof(T)).GetComponent<T>();
             Place(screen.gameObject, 0f, 0f, Screen.width, Screen.height);
             if (emptyBackground)
             {
-                Set(screen, "m_bgParent", Make("Background", screen.transform));
+                GameObject background = Picture("Background", screen.transform).gameObject;
+                Set(background.AddComponent<ImageColourResponder>(), "m_colourType", ColourSet.ColourType.BackgroundColour);
+                Set(screen, "m_bgParent", background);
             }
             Engine.KeepEmpty(screen, "m_animator");
             return screen;
@@ -74,8 +76,8 @@ namespace Host
 
         // ---- MainMenu ----
 
-        /// <summary>Levels, Settings, LevelEditor and Workshop change menu; Quit quits. The Steam
-        /// set is there only to be switched off.</summary>
+        /// <summary>Levels, Settings, LevelEditor and Workshop change menu; Quit quits; the logo and
+        /// the version. The Steam set is there only to be switched off.</summary>
         private static MenuScreen MainMenu(Transform canvas)
         {
             var screen = MenuScreenObject<MainMenuScreen>("MainMenu", canvas);
@@ -91,6 +93,11 @@ namespace Host
             Button quit = Widget<ButtonEx>("Quit", items, 0f, 160f - 100f * targets.Length, 400f, 80f, "MainMenu/Quit");
             quit.onClick.AddPersistentListener(screen, nameof(MenuScreen.Quit));
             buttons.Add(quit);
+            buttons.ForEach(b => b.gameObject.AddComponent<ButtonColourResponder>());
+            Image logo = Picture("Logo", screen.transform);
+            Place(logo.gameObject, 0f, 350f, 600f, 150f);
+            Set(logo.gameObject.AddComponent<ImageColourResponder>(), "m_colourType", ColourSet.ColourType.LogoColour);
+            Place(Make("Version", screen.transform, typeof(Text), typeof(VersionText)), 860f, -500f, 160f, 40f);
             Set(screen, "m_menuItems", buttons.Select(b => (RectTransform)b.transform).ToArray());
             Set(screen, "m_defaultMenuItem", buttons[0].gameObject);
             Engine.KeepEmpty(screen, "m_backButton");

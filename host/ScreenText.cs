@@ -114,7 +114,7 @@ namespace Host
                 parts.Add("stars " + Field<Text>(progress, "m_starsText").text);
             }
             RectTransform buttons = Field<RectTransform>(hud, "m_buttons");
-            if (buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width)
+            if (buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width && Items(buttons).Length > 0)
             {
                 parts.Add(Items(buttons));
             }

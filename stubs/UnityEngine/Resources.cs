@@ -93,10 +93,26 @@ namespace UnityEngine
                     property.Converter = null;
                     property.ItemConverter = null;
                     property.Ignored = false;
-                    property.ValueProvider = new ReflectionValueProvider(field);
+                    property.ValueProvider = element != t ? new CollectionValueProvider(field) : new ReflectionValueProvider(field);
                     properties.Add(property);
                 }
                 return properties;
+            }
+        }
+
+        /// <summary>A list or array read as null is left empty, never null.</summary>
+        private sealed class CollectionValueProvider : IValueProvider
+        {
+            private readonly FieldInfo m_field;
+
+            public CollectionValueProvider(FieldInfo field) { m_field = field; }
+
+            public object GetValue(object target) { return m_field.GetValue(target); }
+
+            public void SetValue(object target, object value)
+            {
+                Type t = m_field.FieldType;
+                m_field.SetValue(target, value ?? (t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t)));
             }
         }
 

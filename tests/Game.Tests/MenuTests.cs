@@ -13,6 +13,7 @@ namespace Game.Tests
             Play.Start();
             Play.Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
             Assert.True(LevelController.Instance.LevelData.IsSplash);
+            Assert.DoesNotContain("[Undo]", Play.Screen());
             Play.Run("press right");
             Play.Until(() => LevelController.Instance.LevelData.name == "Onboarding1" && LevelController.Instance.HasGameStarted);
             Assert.Contains("LevelHints: \"Push the crates onto the targets\"", Play.Screen());

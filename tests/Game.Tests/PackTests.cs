@@ -48,6 +48,9 @@ namespace Game.Tests
         {
             Play.ToMainMenu(stars: 3);
             ColourSet classic = PackManager.Instance.CurrentColourSet;
+            var background = Host.GameHost.Find("MainMenu/Background").GetComponent<UnityEngine.UI.Image>();
+            var levels = Host.GameHost.Find("Levels").GetComponent<UnityEngine.UI.Button>();
+            Assert.Equal(classic.BackgroundColour, background.color);
             Play.Open("Settings", "Settings");
             Play.Run("click Theme/Neon", "wait 1");
             Assert.Same(classic, PackManager.Instance.CurrentColourSet);
@@ -56,6 +59,9 @@ namespace Game.Tests
             Assert.NotSame(classic, PackManager.Instance.CurrentColourSet);
             Assert.Equal("Neon", SaveController.Instance.GetString(SaveController.Keys.CurrentThemePack));
             Assert.Equal(PackManager.Instance.CurrentColourSet.BackgroundColour, Camera.main.backgroundColor);
+            Assert.Equal(PackManager.Instance.CurrentColourSet.BackgroundColour, background.color);
+            Assert.Equal(PackManager.Instance.CurrentColourSet.ButtonNormalColour, levels.colors.normalColor);
+            Assert.NotEqual(classic.ButtonNormalColour, levels.colors.normalColor);
         }
 
         [Fact]

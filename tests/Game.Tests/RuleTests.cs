@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -64,23 +65,28 @@ namespace Game.Tests
         public void AnUnreadableSettingsFileStartsWithEmptyProgressAndIsWrittenAnew()
         {
             var errors = new List<string>();
-            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) { errors.Add(message); } };
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) { errors.Add(message); } };
             Application.logMessageReceived += log;
             try
             {
-                Directory.CreateDirectory(Play.SaveFolder);
-                File.WriteAllText(Path.Combine(Play.SaveFolder, "Settings.json"), "{ not json");
-                Play.Start(GameStateManager.GameState.InGame, "Starter1", clearSaves: false);
-                Play.Until(() => SaveController.Instance != null);
+                // The second is read as an empty list, as the engine's JsonUtility reads it.
+                foreach (string settings in new[] { "{ not json", "{\"m_flags\": null}" })
+                {
+                    Directory.CreateDirectory(Play.SaveFolder);
+                    File.WriteAllText(Path.Combine(Play.SaveFolder, "Settings.json"), settings);
+                    Play.Start(GameStateManager.GameState.InGame, "Starter1", clearSaves: false);
+                    Play.Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted);
+                    Assert.Equal(0, SaveController.Instance.GetInt(SaveController.Keys.TotalStars));
+                    SaveController.Instance.SetStars(2, false);
+                    Assert.Contains("TotalStars", File.ReadAllText(Path.Combine(Play.SaveFolder, "Settings.json")));
+                }
             }
             finally
             {
                 Application.logMessageReceived -= log;
             }
-            Assert.Contains(errors, e => e.StartsWith("[ERROR] Failed to load '"));
-            Assert.Equal(0, SaveController.Instance.GetInt(SaveController.Keys.TotalStars));
-            SaveController.Instance.SetStars(2, false);
-            Assert.Contains("TotalStars", File.ReadAllText(Path.Combine(Play.SaveFolder, "Settings.json")));
+            Assert.Equal(1, errors.Count(e => e.StartsWith("[ERROR] Failed to load '")));
+            Assert.DoesNotContain(errors, e => e.Contains("at Flags."));
         }
 
         [Fact]
