@@ -114,9 +114,10 @@ namespace Host
                 parts.Add("stars " + Field<Text>(progress, "m_starsText").text);
             }
             RectTransform buttons = Field<RectTransform>(hud, "m_buttons");
-            if (buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width && Items(buttons).Length > 0)
+            string shownButtons = buttons.gameObject.activeInHierarchy && buttons.position.x > 0f && buttons.position.x < UnityEngine.Screen.width ? Items(buttons) : "";
+            if (shownButtons.Length > 0)
             {
-                parts.Add(Items(buttons));
+                parts.Add(shownButtons);
             }
             if (PlayerController.Instance != null && !PlayerController.Instance.IsInputEnabled)
             {

@@ -150,6 +150,7 @@ public class PackManager : Singleton<PackManager>
             MenuScreen menuScreen = FindObjectOfType<MenuScreen>();
             selected = menuScreen != null ? menuScreen.DefaultMenuItem : null;
         }
+
         eventSystem.SetSelectedGameObject(selected);
     }
 
