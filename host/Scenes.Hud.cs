@@ -59,6 +59,7 @@ namespace Host
             Set(menu, "m_backButton", resume);
             Set(menu, "m_defaultMenuItem", resume.gameObject);
             Set(menu, "m_menuItems", new[] { (RectTransform)resume.transform, (RectTransform)restart.transform, (RectTransform)exit.transform });
+            Engine.KeepEmpty(menu, "m_animator");
             var initialiser = canvas.GetComponent<MenuInitialiser>();
             Set(initialiser, "m_menuScreens", new MenuScreen[] { menu });
             Set(initialiser, "m_parentCanvas", canvas.GetComponent<Canvas>());
