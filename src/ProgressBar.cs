@@ -85,8 +85,9 @@ public class ProgressBar : MonoBehaviour
         }
         m_incompleteImage.CrossFadeAlpha(0f, 0.1f, false);
         m_completeObject.SetActive(true);
-        m_rect.gameObject.SetActive(false);
-        // The countdown runs only when there is some progress to shrink.
+        // The fill stays shown while the countdown shrinks it, and with no progress is hidden at
+        // once. The countdown runs only when there is some progress to shrink.
+        m_rect.gameObject.SetActive(m_progress > 0f);
         m_completing = m_progress > 0f;
         m_initProgress = m_progress;
         m_timer = m_completeTime;
@@ -111,7 +112,9 @@ public class ProgressBar : MonoBehaviour
         }
 
         m_hiding = true;
-        m_timer = time;
+        // A running countdown keeps its timer, so it resumes where it paused.
+        if (!m_completing)
+            m_timer = time;
     }
 
     /// <summary>
@@ -191,6 +194,7 @@ public class ProgressBar : MonoBehaviour
     {
         m_hidden = false;
         m_hiding = false;
+        m_completing = false;
         if(m_canvasGroup != null)
             m_canvasGroup.alpha = 1f;
         if (m_completeObject)

@@ -81,6 +81,7 @@ public class ProgressController : Singleton<ProgressController>
         m_pingStar.gameObject.SetActive(true);
 
         OnAnimationFinishedBehaviour behaviour = m_pingStar.GetBehaviour<OnAnimationFinishedBehaviour>();
+        behaviour.AnimationFinished -= OnPingStarAnimationFinished;
         behaviour.AnimationFinished += OnPingStarAnimationFinished;
         m_pingStar.Play("PackCompleteStar");
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +76,41 @@ namespace Game.Tests
             Assert.Equal(0, Stars);
             Assert.False(Resources.Load<LevelData>("Levels/Starter2").IsUnlocked);
             Assert.DoesNotContain("Starter2", File.ReadAllText(Path.Combine(Play.SaveFolder, "Settings.json")));
+        }
+
+        [Fact]
+        public void ABarUnderParShrinksAtTheEndAndTheNextLevelStartsWithItFull()
+        {
+            Play.Level(Play.UserLevel("Short", "PCT.."));
+            ProgressBar moves = HudManager.Instance.GetComponentsInChildren<ProgressBar>().First(b => b.ProgressType == ProgressBar.ProgressTypeEnum.Moves);
+            GameObject fill = moves.transform.Find("Container/Fill").gameObject;
+            Play.Run("press right");
+            Play.Until(() => LevelController.Instance.GameIsOver, 1f);
+            Play.Run("wait 0.1");
+            Assert.True(fill.activeSelf);
+            Play.Run("wait 0.3");
+            Assert.False(fill.activeSelf);
+
+            // Starter1 done under par moves but over par loops: the loops bar alone flies to the
+            // stars before its countdown ends, and the next level's loops bar still starts full.
+            Play.ToMainMenu();
+            LevelData starter1 = Resources.Load<LevelData>("Levels/Starter1");
+            LevelPack.Level saved = starter1.Pack.Levels.First(l => l.LevelData == starter1);
+            saved.CompleteCount = 1;
+            saved.NumMoves = 3;
+            saved.NumLoops = 5;
+            SaveController.Instance.SavePackData(starter1.Pack);
+            Play.Open("Levels", "Levels");
+            Play.Run("wait 2", "click Level(1,1)");
+            Play.Until(() => LevelController.Instance.LevelData == starter1 && LevelController.Instance.NumSequencerLoops == 1);
+            Assert.Contains("HUD: Completion hidden, Moves hidden, Loops 50%", Play.Screen());
+            Complete("right", "right", "right");
+            Play.Until(() => Play.Screen().Contains("LEVEL COMPLETE"));
+            Play.Run("press space");
+            Play.Until(() => Play.Screen().Contains("Menu Levels:") && !MenuManager.Instance.IsAnimating);
+            Play.Run("wait 2", "click Level(2,1)");
+            Play.Until(() => LevelController.Instance.LevelData.name == "Starter2" && LevelController.Instance.HasGameStarted);
+            Assert.Contains("HUD: Completion 100%, Moves 100%, Loops 100%", Play.Screen());
         }
 
         [Fact]
