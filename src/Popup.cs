@@ -43,6 +43,7 @@ public class Popup : MonoBehaviour
     GameObject m_spinner;
     PostFx m_postFx;
     bool m_isAnimating;
+    Coroutine m_blur;
     public bool ShowSpinner
     {
         set { m_spinner.SetActive(value); }
@@ -71,8 +72,11 @@ public class Popup : MonoBehaviour
         // Focus starts on the No button, so a submit without moving the selection answers No.
         EventSystem.current.SetSelectedGameObjectNoAudio(m_noButton.gameObject);
         // Runs on the CoroutineManager singleton because Close deactivates this object, which
-        // would stop a coroutine started on it.
-        Singleton<CoroutineManager>.Instance.StartCoroutine(Blur(true));
+        // would stop a coroutine started on it. An unblur still running from a close is stopped,
+        // so it cannot end this blur.
+        if (m_blur != null)
+            Singleton<CoroutineManager>.Instance.StopCoroutine(m_blur);
+        m_blur = Singleton<CoroutineManager>.Instance.StartCoroutine(Blur(true));
 
         m_yesButton.gameObject.SetActive(showOk);
         m_noButton.gameObject.SetActive(showCancel);
@@ -101,22 +105,26 @@ public class Popup : MonoBehaviour
     }
     void Close(Result result)
     {
+        Coroutine unblur = null;
         if (m_blocker)
         {
             // Closing fades in half the opening time, e.g. 0.25s for 0.5s, and deactivates the
-            // object only when the fade ends.
+            // object only when the fade ends, unless a Show has started another blur meanwhile.
             m_blocker.ZKalphaTo(0f, m_animationTime * 0.5f)
                 .setFrom(1f)
                 .setCompletionHandler((x) =>
                 {
-                    gameObject.SetActive(false);
+                    if (m_blur == unblur)
+                        gameObject.SetActive(false);
                 })
                 .start();
         }
         else
             gameObject.SetActive(false);
 
-        Singleton<CoroutineManager>.Instance.StartCoroutine(Blur(false));
+        if (m_blur != null)
+            Singleton<CoroutineManager>.Instance.StopCoroutine(m_blur);
+        m_blur = unblur = Singleton<CoroutineManager>.Instance.StartCoroutine(Blur(false));
 
         // Handlers run at once, before the fade and unblur have finished.
         if (CloseHandler != null)

@@ -79,6 +79,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APopupOpenedAgainWhileTheLastClosesStaysOpenAndBlurred()
+        {
+            Play.ToMainMenu();
+            Play.Open("Settings", "Settings");
+            var postFx = Camera.main.GetComponent<PostFx>();
+            // Reopened by key before the close fade ends, and by click before the unblur ends.
+            foreach (var (wait, reopen) in new[] { ("wait 0.1", "press enter"), ("wait 0.3", "click Reset") })
+            {
+                Play.Run("click Reset", "wait 1", "click No", wait, reopen, "wait 1");
+                Assert.Contains("Popup: \"Reset all progress?\" [Yes] [No]", Play.Screen());
+                Assert.True(Popup.Visible);
+                Assert.True((bool)typeof(PostFx).GetField("m_blurEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(postFx));
+                // Cancel answers the popup and leaves the screen where it is.
+                Play.Run("press esc", "wait 1");
+                Assert.DoesNotContain("Popup:", Play.Screen());
+                Assert.Contains("Menu Settings:", Play.Screen());
+            }
+        }
+
+        [Fact]
         public void ABarUnderParShrinksAtTheEndAndTheNextLevelStartsWithItFull()
         {
             Play.Level(Play.UserLevel("Short", "PCT.."));
