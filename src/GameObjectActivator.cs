@@ -117,6 +117,11 @@ public class GameObjectActivator : MonoBehaviour
             return;
         }
 
+        // An auto-deactivate timer or deactivate animation ends with the reset. A pending delayed
+        // activation still runs: the onboarding's delayed InputOn is what turns input back on.
+        m_deactivateTimer = 0.0f;
+        m_deactivating = false;
+
         m_objectToActivate.SetActive(m_initiallyActive);
 		m_hasBeenActivated = false;
         m_hasBeenDeactivated = false;
@@ -127,12 +132,15 @@ public class GameObjectActivator : MonoBehaviour
         {
             bool hasBeenActivated = SaveController.Instance.GetInt(GetHintPrefsKey()) == 1;
             m_hasBeenActivated = hasBeenActivated;
-            m_objectToActivate.SetActive(false);
+            if (hasBeenActivated)
+            {
+                m_objectToActivate.SetActive(false);
+            }
         }
     }
 
-    // Called on disable
-    private void OnDisable()
+    // Called on destroy, so a disabled and re-enabled hint is still restored by later resets
+    private void OnDestroy()
     {
         // Remove the reset event handler if the event manager still exists
         EventManager eventManager = EventManager.Instance;
