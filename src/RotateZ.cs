@@ -9,7 +9,7 @@ public class RotateZ : MonoBehaviour
     private void Update()
     {
         // Rotate z-axis based on time
-        float rotation = Mathf.Repeat(Time.time, 360) * m_speed;
+        float rotation = Mathf.Repeat(Time.time * m_speed, 360);
         transform.rotation = Quaternion.Euler(0, 0, rotation);
     }
 }

@@ -183,6 +183,8 @@ public class ScrollableList<T> : MonoBehaviour where T : ScrollableList<T>.IList
     public void RemoveItem(GameObject itemObject, T item)
     {
         m_items.Remove(item);
+        if ((object)m_selectedItem == (object)item)
+            m_selectedItem = default(T);
         itemObject.DestroySafe();
         // After removal the list scrolls back to the top.
         Singleton<CoroutineManager>.Instance.StartCoroutine(SetVerticalPosition(1f));
@@ -196,6 +198,7 @@ public class ScrollableList<T> : MonoBehaviour where T : ScrollableList<T>.IList
             contentObject.GetChild(i).gameObject.DestroySafe();
         }
         m_items.Clear();
+        m_selectedItem = default(T);
     }
 
     public bool HasItem(string name)

@@ -136,7 +136,7 @@ public class ShowHidePackSelect : MonoBehaviour
 
         // When both roots are the same object, one of the two calls above disables it, so it is
         // switched back on here.
-        if ( m_screenRoot == m_screenRootX )
+        if ( m_screenRoot && m_screenRoot == m_screenRootX )
         {
             m_screenRoot.SetActive( true );
         }

@@ -33,7 +33,9 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     /// </summary>
     protected virtual void OnDestroy()
     {
-        // Clears Instance so a later instance can register.
-        Instance = null;
+        // Clears Instance so a later instance can register; a second instance destroyed in Awake
+        // leaves the first in place.
+        if (Instance == this)
+            Instance = null;
     }
 }
