@@ -17,8 +17,8 @@ public class BeatLevelObject : PivotAttachmentLevelObject {
     }
     set {
       base.Position = value;
-      // Reapplies the on-target scale whenever the beat moves, since whether a Target lies under
-      // it can change.
+      // Reapplies the on-target scale whenever the beat moves, since whether a BeatTarget lies
+      // under it can change.
       Sprite.transform.localScale = EndScale;
     }
   }
@@ -89,7 +89,7 @@ public class BeatLevelObject : PivotAttachmentLevelObject {
 
       float scale = controller.OnTargetScale;
       Vector3 targetScale = new Vector3(scale, scale, scale);
-      bool hasTarget = m_runtimeLevel.GetObjectOfType(Position, LevelObjectData.Type.Target) != null;      
+      bool hasTarget = m_runtimeLevel.GetObjectOfType(Position, LevelObjectData.Type.BeatTarget) != null;      
       return hasTarget ? targetScale : Vector3.one;
     }
   }

@@ -242,10 +242,12 @@ public class PlayerLevelObject : LevelObject
         
         StopPing();
         // During a failed-move animation the animator is switched to the move animation at frame
-        // 0, and Update(0) applies that pose immediately.
+        // 0, and Update(0) applies that pose immediately. The failed move ends here, since the
+        // move takes the animator over before the failed move's finish is reported.
         if (PlayingFailedMove) {
             m_animator.Play(move.Animation, 0, 0);
             m_animator.Update(0);
+            PlayingFailedMove = false;
         }
 
         if (!m_animator.enabled) {

@@ -150,6 +150,10 @@ namespace Game.Tests
                     {
                         level.AddLevelObject(x, y, new TargetLevelObjectData { ObjectType = LevelObjectData.Type.Target });
                     }
+                    if (c == 'B')
+                    {
+                        level.AddLevelObject(x, y, new BeatTargetLevelObjectData());
+                    }
                     if (c == 'O')
                     {
                         level.AddLevelObject(x, y, pivot = new PivotLevelObjectData { ObjectType = LevelObjectData.Type.Pivot });

@@ -58,6 +58,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMoveMadeDuringTheFailedMoveEndsIt()
+        {
+            Play.Level(Play.UserLevel("EdgeQuick", "P.CT"));
+            Play.Run("press left", "wait 0.1", "press right", "wait 0.3");
+            Assert.Equal(new Vector2I(1, 0), Play.PlayerCell);
+            Assert.False(PlayerController.Instance.GetPlayer(0).PlayingFailedMove);
+        }
+
+        [Fact]
         public void ChordedCratesArePushedTogether()
         {
             Play.Level("Chords");
@@ -77,6 +86,21 @@ namespace Game.Tests
             Assert.NotNull(Play.At<ArmLevelObject>(5, 5));
             Assert.Equal(new Vector2I(6, 4), Play.PlayerCell);
             Assert.True(LevelController.Instance.GameIsOver);
+        }
+
+        [Fact]
+        public void ABeatPushedOntoABeatTargetTakesTheOnTargetScale()
+        {
+            Play.Level(Play.UserLevel("BeatOnTarget",
+                ".....",
+                ".Pb..",
+                "..OB.",
+                "....T"));
+            var beat = Play.At<BeatLevelObject>(2, 1);
+            Assert.Equal(Vector3.one, beat.Sprite.transform.localScale);
+            Play.Run("press right", "wait 0.5");
+            Assert.Equal(new Vector2I(3, 2), beat.Position);
+            Assert.Equal(Vector3.one * LevelController.Instance.OnTargetScale, beat.Sprite.transform.localScale);
         }
 
         [Fact]
