@@ -126,9 +126,15 @@ public abstract class LevelObject : MonoBehaviour, IComparable
     }
 
     public virtual void StopPing() {    // Stops the object scaling
-        // A disabled component keeps its animator state untouched.
-        if (!enabled) {
+        // A disabled component keeps its animator state untouched; an object without an animator
+        // has no pulse to stop.
+        if (!enabled || m_animator == null) {
             return;
+        }
+        // A pulse cut short ends as a finished one does, at the resting scale with its batched
+        // copy shown again.
+        if (m_playingPingAnim) {
+            OnPingFinished();
         }
         m_animator.enabled = false;
         m_playingPingAnim = false;
@@ -266,11 +272,15 @@ public abstract class LevelObject : MonoBehaviour, IComparable
     private static int ScalePulseHash = Animator.StringToHash("ScalePulse");
 
     /// <summary>
-    /// Requires m_animator to be assigned; it is dereferenced without a null check. Each enable
-    /// adds the handler again without removing it.
+    /// An object without an animator has nothing to hook up. The handler is removed before it is
+    /// added, so each behaviour calls it once however often the object is enabled.
     /// </summary>
     private void OnEnable() {   // Called to check if we have any animation behaviours and hook up our event if so
+        if (m_animator == null) {
+            return;
+        }
         foreach (var behaviour in m_animator.GetBehaviours<OnAnimationFinishedBehaviour>()) {
+            behaviour.AnimationFinished -= OnAnimationFinished;
             behaviour.AnimationFinished += OnAnimationFinished;
         }
     }
