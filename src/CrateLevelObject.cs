@@ -49,11 +49,13 @@ public class CrateLevelObject : LevelObject {
     SetScale(EndScale);
 
     // A crate not in a chord is treated as a one-crate chord of itself. Old link objects are
-    // destroyed first, because this method can run again.
+    // destroyed first, with their links and batch handles, because this method can run again.
     LevelData.Chord chord = m_runtimeLevel.LevelData.GetChord(Data);
     if (m_chordLinksContainer) {
       m_chordLinksContainer.gameObject.DestroySafe();
       m_chordLinksContainer = null;
+      m_chordLinks = null;
+      m_chordLinksBatchHandles = null;
     }
 
     if (chord == null) {
@@ -220,11 +222,13 @@ public class CrateLevelObject : LevelObject {
     Sprite.ZKcolorTo(toCol, moveDuration).setFrom(fromCol).start();
 
     if (m_chordLinks != null && m_chordLinks.Length != 0) {
-      // The chord link colours need to lerp as they are in the world rather than parent objects
+      // The chord link colours need to lerp as they are in the world rather than parent objects.
+      // Off a target the links keep the chord link colour they were given at spawn.
+      Color linkCol = set.CrateChordLinkColour;
       for (int i = 0, iMax = m_chordLinks.Length; i < iMax; ++i) {
         Vector2I intPos = Vector2I.FromWorld(m_chordLinks[i].transform.position);
-        toCol = toTargetExists ? set.GetColour(intPos.y) : defaultCol;
-        m_chordLinks[i].ZKcolorTo(toCol, moveDuration).setFrom(fromCol).start();
+        toCol = toTargetExists ? set.GetColour(intPos.y) : linkCol;
+        m_chordLinks[i].ZKcolorTo(toCol, moveDuration).setFrom(fromTargetExists ? fromCol : linkCol).start();
         if (m_linkBatch != null) {
           m_linkBatch.SetColour(m_chordLinksBatchHandles[i], toCol);
         }

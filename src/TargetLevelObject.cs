@@ -104,10 +104,11 @@ public class TargetLevelObject : LevelObject, ITarget
         LevelData.Chord chord = m_runtimeLevel.LevelData.GetChord(Data);
         if (m_chordLinksContainer)
         {
-            // A re-spawn can call this again, so old links are destroyed first to avoid doubled
-            // link sprites.
+            // A re-spawn can call this again, so old links are destroyed first, with their
+            // sprites, to avoid doubled link sprites.
             m_chordLinksContainer.gameObject.DestroySafe();
             m_chordLinksContainer = null;
+            m_chordLinks = null;
         }
 
         if (chord == null)
@@ -260,8 +261,8 @@ public class TargetLevelObject : LevelObject, ITarget
                 m_batch.SetVisible(m_chordLinksBatchHandles[i], true);
         }
 
-        // Sequencer events are subscribed in CreateExtended and dropped only when the outro ends.
-        // Otherwise a finished level would keep playing fx.
+        // Sequencer events are subscribed in CreateExtended and dropped when the outro ends (or
+        // at destroy). Otherwise a finished level would keep playing fx.
         if (!intro && IsExtended)
         {
             Sequencer seq = Singleton<Sequencer>.Instance;
@@ -549,12 +550,28 @@ public class TargetLevelObject : LevelObject, ITarget
         if (m_batch != null)
             m_lineEndBatchHandle = m_batch.Add(m_extendedEndSprite);
 
-        // The editor does not drive the sequencer fx, so no handlers are subscribed there.
+        // The editor does not drive the sequencer fx, so no handlers are subscribed there. They
+        // are removed first so a second setup does not subscribe them twice.
         if (!LevelEditorMenuScreen.IsActive)
         {
             Sequencer seq = Singleton<Sequencer>.Instance;
+            seq.SequencerSteppedDelay -= OnSequencerSteppedDelay;
+            seq.SequencerStepped -= OnSequencerStepped;
             seq.SequencerSteppedDelay += OnSequencerSteppedDelay;
             seq.SequencerStepped += OnSequencerStepped;
+        }
+    }
+
+    /// <summary>
+    /// A target destroyed before its outro ended drops the sequencer handlers here.
+    /// </summary>
+    void OnDestroy()
+    {
+        Sequencer seq = Singleton<Sequencer>.Instance;
+        if (seq != null)
+        {
+            seq.SequencerSteppedDelay -= OnSequencerSteppedDelay;
+            seq.SequencerStepped -= OnSequencerStepped;
         }
     }
 
