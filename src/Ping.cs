@@ -38,6 +38,9 @@ public class Ping : MonoBehaviour
         }
         
         StopCoroutine(m_pingCoroutine);
+        m_animator.enabled = false;
+        m_animator.transform.localScale = Vector3.one;
+        m_pingCoroutine = null;
     }
 
     public virtual void DoPing(float delay)

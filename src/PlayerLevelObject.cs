@@ -319,7 +319,7 @@ public class PlayerLevelObject : LevelObject
         }
 
         if (m_linksContainer) {
-            m_linksContainer.position = Vector3.Lerp(a, b, t);
+            m_linksContainer.position = Vector3.Lerp(a, b, t) + new Vector3(0, 0, -0.1f);
         }
     }
 
@@ -375,8 +375,9 @@ public class PlayerLevelObject : LevelObject
             LevelController.Instance.TriggerActivators(Position);
         }
 
+        // The links go back beside the player, keeping their nudge toward the camera.
         if (m_linksContainer) {
-            m_linksContainer.localPosition = Vector3.zero;
+            m_linksContainer.localPosition = new Vector3(0, 0, -0.1f);
         }
 
         return gotMove;
