@@ -234,8 +234,9 @@ public class LevelController : IntroOutroAnimationBehaviour {
     private static bool GetIsSceneLoaded(string sceneName) {
         for (int i = 0; i < SceneManager.sceneCount; ++i) {
             Scene scene = SceneManager.GetSceneAt(i);
-            // A match on part of the path, so one scene name contained in another also matches.
-            if (scene.path.Contains(sceneName) && scene.isLoaded) {
+            // Matched by file name, as LoadLevel finds the scene, so one scene name contained in
+            // another does not match.
+            if (scene.name == Path.GetFileName(sceneName) && scene.isLoaded) {
                 return true;
             }
         }

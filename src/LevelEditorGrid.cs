@@ -67,6 +67,12 @@ public class LevelEditorGrid : MonoBehaviour
         m_mat = new Material(m_material);
         enabled = true;
     }
+
+    void OnDestroy()
+    {
+        // The material made in Awake is this component's own, so it goes with it.
+        DestroyImmediate(m_mat);
+    }
     
     void OnRenderObject()
     {
@@ -128,7 +134,9 @@ public class LevelEditorGrid : MonoBehaviour
             // Highlights outside the 16x16 range are silently ignored.
             if (h.x >= 0 && h.x < 16 && h.y >= 0 && h.y < 16)
             {
-                m_mat.color = colourSet.GetColour(m_highlightColourType);
+                Color highlightColour = colourSet.GetColour(m_highlightColourType);
+                highlightColour.a = m_alpha;
+                m_mat.color = highlightColour;
                 m_mat.SetPass(0);
 
                 GLExtensions.DrawGridElement(h.x, 16 - h.y - 1, tileSize, centreOffset, lineLength);

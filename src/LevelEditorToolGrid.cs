@@ -32,6 +32,12 @@ public class LevelEditorToolGrid : MonoBehaviour
 		enabled = true;
 	}
 
+	private void OnDestroy()
+	{
+		// The material made in Awake is this component's own, so it goes with it.
+		DestroyImmediate(m_mat);
+	}
+
 	private void OnRenderObject()
 	{
 		if (!m_material || !m_enabled)

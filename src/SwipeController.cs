@@ -108,6 +108,7 @@ public class SwipeController : MonoBehaviour, IInputController
                 break;
 
             case TouchPhase.Ended:
+            case TouchPhase.Canceled:
                 {
                     OnTouchEnd(touch.position);
                 }
