@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.UI;
@@ -529,7 +530,8 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
         for (int levelIndex = 0; levelIndex < m_levels.Length; ++levelIndex)
         {
             Level level = m_levels[levelIndex];
-            if (level.IsComplete)
+            // A cell with no level of this pack counts as complete.
+            if (level.IsComplete || !level.LevelResource)
             {
                 ++countComplete;
             }
@@ -626,12 +628,8 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
     {
         List<int> indices = MakeIndices();
 
-        // Shuffles through a comparer that returns -1 or 0 at random. Range(int,int) excludes the
-        // upper bound, so the result is never 1.
-        indices.Sort((a, b) =>
-        {
-            return UnityEngine.Random.Range(-1, 1);
-        });
+        // Shuffles by ordering on a random key drawn once for each index.
+        indices = indices.OrderBy(index => UnityEngine.Random.value).ToList();
 
 		yield return StartCoroutine(DoPlay(indices, anim));
     }

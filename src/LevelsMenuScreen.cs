@@ -306,7 +306,8 @@ public class LevelsMenuScreen : MenuScreen
         int numCompletes = 0;
         for (int i = 0; i < m_levels.Length; ++i)
         {
-            if (m_levels[i].IsComplete)
+            // A cell with no level of this pack counts as complete.
+            if (m_levels[i].IsComplete || !m_levels[i].LevelResource)
             {
                 ++numCompletes;
             }

@@ -176,5 +176,53 @@ namespace Game.Tests
                 Play.Until(() => Play.Screen().Contains("Menu MainMenu") && !MenuManager.Instance.IsAnimating);
             }
         }
+
+        /// <summary>Buys the Advanced pack (three levels on the 25 tiles) with all but its last level
+        /// done, then plays that level from the Levels screen, or from a new start and then chooses
+        /// the pack in its panel.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FinishingAPackWithFewerLevelsThanTilesGivesTheBonus(bool fromLevels)
+        {
+            Play.ToMainMenu(stars: 6);
+            Play.Run("click ShowLevelPacks", "wait 1", "click LevelPacksNext", "wait 1", "click LevelPacks/Pack/Advanced", "wait 3");
+            LevelData last = Resources.Load<LevelData>("Levels/Extended");
+            foreach (LevelPack.Level level in last.Pack.Levels)
+            {
+                level.SetFlag(LevelPack.Level.Flags.Unlocked);
+                level.CompleteCount = level.LevelData == last ? 0 : 1;
+            }
+            SaveController.Instance.SavePackData(last.Pack);
+            if (fromLevels)
+            {
+                Play.Open("Levels", "Levels");
+                Play.Run("wait 2", "click Level(3,1)");
+            }
+            else
+            {
+                Play.Start(GameStateManager.GameState.InGame, "Extended", clearSaves: false);
+            }
+            Play.Until(() => LevelController.Instance != null && LevelController.Instance.HasGameStarted && LevelController.Instance.LevelData.name == "Extended");
+            int packCompletes = 0;
+            EventManager.Instance.RegisterEventCallback(EventManager.Event.PackComplete, _ => packCompletes++);
+            Complete("right", "right", "right", "right", "down", "down", "down", "left", "left", "left", "up", "up");
+            int stars = Stars;
+            Play.Until(() => Play.Screen().Contains("LEVEL COMPLETE"));
+            Play.Run("press space");
+            if (fromLevels)
+            {
+                Play.Until(() => Play.Screen().Contains("[Level(3,1) \"3 1\" done") && !MenuManager.Instance.IsAnimating);
+            }
+            else
+            {
+                // The pack panel reloads the pack-select grid.
+                Play.Until(() => Play.Screen().Contains("Menu MainMenu") && !MenuManager.Instance.IsAnimating);
+                Play.Run("click ShowLevelPacks", "wait 1", "click LevelPacksNext", "wait 1", "click LevelPacks/Pack/Advanced");
+            }
+            Play.Run("wait 8");
+            Assert.Equal(1, packCompletes);
+            Assert.Equal(stars + 5, Stars);
+        }
     }
 }
