@@ -80,6 +80,12 @@ public class OrdinalStringComparer : IComparer<string>
                 }
             }
 
+            if (result == 0 && split_x.Length < split_y.Length)
+            {
+                // y has more pieces than x, so x sorts before it.
+                result = -1;
+            }
+
             return result;
         }
     }

@@ -98,6 +98,7 @@ namespace Game.Tests
 
             Play.Run("click Clone", "wait 0.5");
             Assert.Contains("LevelName=\"Mine 1\"", Play.Screen());
+            Assert.Contains("\"Mine\" \"Mine 1\" [New]", Play.Screen());
             Assert.Equal(2, Directory.GetFiles(Play.SaveFolder, "*.level").Length);
             Play.Run("click Delete", "wait 1");
             Assert.Contains("Popup: \"Delete this level?\" [Yes] [No]", Play.Screen());
