@@ -23,7 +23,7 @@ public class ButtonAnimator : MonoBehaviour
     public void Play()
     {
         enabled = true;
-        // Play requires m_pingFx; only the subscription in Awake checks for it.
+        // Play requires m_pingFx; the subscription in Awake and ResetColours check for it.
         m_pingFx.gameObject.SetActive(true);
 
         m_timer = 0.0f;
@@ -114,10 +114,13 @@ public class ButtonAnimator : MonoBehaviour
 
     private void ResetColours(object userdata)
     {  
-        // Clear before Stop so no particles linger while hidden.
-        m_pingFx.Clear();
-        m_pingFx.Stop();
-        m_pingFx.gameObject.SetActive(false);
+        if (m_pingFx)
+        {
+            // Clear before Stop so no particles linger while hidden.
+            m_pingFx.Clear();
+            m_pingFx.Stop();
+            m_pingFx.gameObject.SetActive(false);
+        }
 
         m_stopping = false;
         enabled = false;

@@ -8,7 +8,7 @@ public class EventResponder : MonoBehaviour
     [SerializeField]
     private UnityEvent                  m_handlers;
 
-    private void        Awake()
+    private void        OnEnable()
     {
         // Registration waits for Boot because EventManager does not exist until Boot creates it.
         Boot.Instance.AddSystemInitialisedCallback(Init);
@@ -16,8 +16,7 @@ public class EventResponder : MonoBehaviour
 
     private void        Init()
     {
-        // Registers again on each Init; disabling removes it, but re-enabling does not register
-        // again.
+        // Registers on each enable once Boot is done; disabling removes it again.
         Singleton<EventManager>.Instance.RegisterEventCallback(m_event, OnReceivedEvent);
     }
 

@@ -242,7 +242,7 @@ public class HudManager : Singleton<HudManager>
         m_buttons.gameObject.SetActive(false);
         
         // Fade in if we are fading from being totally hidden, otherwise expect the fader to do the fade
-        if (m_canvasGroup.alpha < 0.0f){
+        if (m_canvasGroup.alpha <= 0.0f){
             m_canvasGroup.ZKalphaTo(1, 0.3f).setFrom(0).start();
         }
         

@@ -129,5 +129,18 @@ namespace Game.Tests
             Assert.Contains("(stuck)", Play.Screen());
             Assert.True(HudManager.Instance.GetComponentsInChildren<ButtonAnimator>(true).First(a => a.name == "Undo").enabled);
         }
+
+        [Fact]
+        public void AnEventResponderSwitchedOffAndOnStillResponds()
+        {
+            Play.Level("Starter1");
+            GameObject responder = HudManager.Instance.transform.Find("OnGameOver").gameObject;
+            responder.SetActive(false);
+            responder.SetActive(true);
+            Play.Run("press right", "wait 0.3", "press right", "wait 0.3", "press right");
+            Play.Until(() => Play.Screen().Contains("LEVEL COMPLETE"));
+            Play.Run("wait 1");
+            Assert.DoesNotContain("[Undo]", Play.Screen());
+        }
     }
 }
