@@ -86,9 +86,11 @@ public class ButtonExWithToggles : ButtonEx {
 
         if(this.ValueChanged != null) {
             // Reports the toggle that is on now, which need not be the toggle that raised the
-            // event.
+            // event; with no toggle on there is none to report.
             int idx = GetCurrentToggleIndex();
-            this.ValueChanged(m_toggles[idx]);
+            if(idx < m_toggles.Length) {
+                this.ValueChanged(m_toggles[idx]);
+            }
         }
     }
 

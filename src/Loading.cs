@@ -25,6 +25,11 @@ public class Loading : MonoBehaviour
         m_text.text = "";
     }
 
+    private void Awake()
+    {
+        m_text = GetComponent<Text>();
+    }
+
     public void Update()
     {
         m_timer -= Time.deltaTime;

@@ -97,9 +97,9 @@ public class MenuPanelAutoSizer : MonoBehaviour
                 {
                     if (m_bgTiles[t] != null)
                     {
-                        // Tiles with an index of numTiles or more are active and lower-indexed
-                        // tiles are hidden.
-                        m_bgTiles[t].SetActive(t >= numTiles);
+                        // Tiles with an index below numTiles are active and the tiles beyond the
+                        // panel's width are hidden.
+                        m_bgTiles[t].SetActive(t < numTiles);
                     }
                 }
 

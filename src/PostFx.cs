@@ -141,7 +141,7 @@ public class PostFx : MonoBehaviour
         if (m_motionBlurEnabled)
         {
             // This is the last stage, so a null target renders straight to the screen.
-            if (!m_bloomEnabled && !m_vignetteEnabled && !m_blurEnabled)
+            if (!m_bloomEnabled && !m_vignetteEnabled && !m_chromaticAberrationEnabled && !m_blurEnabled)
             {
                 currentTarget = null;
             }
