@@ -106,6 +106,7 @@ public class SampleSet : Singleton<SampleSet>
                     {
                         userSounds[i] = www.GetAudioClip();
                     }
+                    www.Dispose();
 
                     // Any one missing or failed file drops the whole array, so a set is never
                     // mixed.
@@ -173,6 +174,7 @@ public class SampleSet : Singleton<SampleSet>
                 {
                     userSound = www.GetAudioClip();
                 }
+                www.Dispose();
 
                 if (userSound == null)
                 {

@@ -139,6 +139,9 @@ public class Sequencer : Singleton< Sequencer >
 
     private int m_reverseDestStep;
 
+    // The running pause or unpause ramp; a new one stops it so the two never run together.
+    private Coroutine m_pauseRamp;
+
     //Called on first attempt to play in the level
     public void Reset()
     {
@@ -194,7 +197,7 @@ public class Sequencer : Singleton< Sequencer >
 
     public void Pause()
     {
-        StartCoroutine( Pause( true ) );
+        m_pauseRamp = StartCoroutine( Pause( true ) );
     }
 
     //Setup positioning etc
@@ -286,13 +289,17 @@ public class Sequencer : Singleton< Sequencer >
 
     private void OnPause( object userdata )
     {
+        if( m_pauseRamp != null )
+        {
+            StopCoroutine( m_pauseRamp );
+        }
         if( LevelController.Instance.Paused )
         {
-            StartCoroutine( Pause( true ) );
+            m_pauseRamp = StartCoroutine( Pause( true ) );
         }
         else
         {
-            StartCoroutine( Pause( false ) );
+            m_pauseRamp = StartCoroutine( Pause( false ) );
         }
     }
 

@@ -80,6 +80,11 @@ public class SoundPlayer : Singleton< SoundPlayer >
 
     private AudioSource m_uiAudioSource;
 
+    // The running pause or unpause ramp; a new one stops it so the two never run together.
+    private Coroutine m_pauseRamp;
+    // Each playing source's own pitch (reverse or custom) from before the pause, restored on resume.
+    private Dictionary< AudioSource, float > m_pausedPitches = new Dictionary< AudioSource, float >();
+
     public void PlayDenied()
     {
         SampleSet ss = Singleton<SampleSet>.Instance;
@@ -90,7 +95,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
 
     public void Pause()
     {
-        StartCoroutine( Pause( true ) );
+        m_pauseRamp = StartCoroutine( Pause( true ) );
     }
 
     public void PlayUIAudio( AudioClip clip )
@@ -121,6 +126,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
         if( clip == null )
         {
             Debug.LogWarning( "Tried to play null AudioClip!" );
+            return null;
         }
 
         // When every pooled source is busy, the clip is dropped and callers get null.
@@ -210,7 +216,11 @@ public class SoundPlayer : Singleton< SoundPlayer >
     private void OnPause( object userdata )
     {
         bool paused = LevelController.Instance.Paused;
-        StartCoroutine( Pause( paused ) );
+        if( m_pauseRamp != null )
+        {
+            StopCoroutine( m_pauseRamp );
+        }
+        m_pauseRamp = StartCoroutine( Pause( paused ) );
     }
 
     //Pause 
@@ -222,6 +232,13 @@ public class SoundPlayer : Singleton< SoundPlayer >
             {
                 AudioSource src = m_activeSources[ i ];
                 src.UnPause();
+            }
+        }
+        else
+        {
+            for( int i = 0; i < m_activeSources.Count; i++ )
+            {
+                m_pausedPitches.TryAdd( m_activeSources[ i ], m_activeSources[ i ].pitch );
             }
         }
 
@@ -238,7 +255,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
             for( int i = 0; i < m_activeSources.Count; i++ )
             {
                 AudioSource src = m_activeSources[ i ];
-                src.pitch = p;
+                src.pitch = p * m_pausedPitches.GetValueOrDefault( src, 1.0f );
             }
 
             timer += Time.deltaTime;
@@ -256,8 +273,12 @@ public class SoundPlayer : Singleton< SoundPlayer >
             }
             else
             {
-                src.pitch = 1.0f;
+                src.pitch = m_pausedPitches.GetValueOrDefault( src, 1.0f );
             }
+        }
+        if( !paused )
+        {
+            m_pausedPitches.Clear();
         }
     }
 
@@ -276,6 +297,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
     private void Reset()
     {
         m_fadingSources.Clear();
+        m_pausedPitches.Clear();
         for( int i = m_activeSources.Count - 1; i >= 0; i-- )
         {
             AudioSource source = m_activeSources[ i ];
@@ -331,6 +353,8 @@ public class SoundPlayer : Singleton< SoundPlayer >
             // Stopped, finished or faded sources return to the pool here.
             if( ! src.isPlaying )
             {
+                // A fade still listed for it would reach the next sound that takes this source.
+                m_fadingSources.RemoveAll( f => f.Source == src );
                 src.enabled = false;
                 src.clip = null;
                 m_sourcePool.Add( src );
