@@ -95,11 +95,13 @@ public class Notification : MonoBehaviour
 
     private void OnEnable()
     {
-        // Runs on every enable, so the finish handler is added again each time the badge is shown.
+        // Runs on every enable, so the finish handler is removed before it is added each time the
+        // badge is shown.
         Animator anim = m_animator;
 
         // add delegate sent by the animator behaviour
         OnAnimationFinishedBehaviour behaviour = anim.GetBehaviour<OnAnimationFinishedBehaviour>();
+        behaviour.AnimationFinished -= OnAnimationFinished;
         behaviour.AnimationFinished += OnAnimationFinished;
     }
 
