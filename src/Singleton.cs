@@ -36,6 +36,8 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
         // Clears Instance so a later instance can register; a second instance destroyed in Awake
         // leaves the first in place.
         if (Instance == this)
+        {
             Instance = null;
+        }
     }
 }
