@@ -136,9 +136,8 @@ public class Level : MonoBehaviour
         if (m_levelResource == null)
             return;
 
-        LevelsMenuScreen lms = MenuManager.Instance.GetMenuScreen("Levels") as LevelsMenuScreen;
-        Debug.Assert(lms != null);
-        LevelsMenuScreen levelsMenu = (LevelsMenuScreen)lms;
+        LevelsMenuScreen levelsMenu = MenuManager.Instance.GetMenuScreen("Levels") as LevelsMenuScreen;
+        Debug.Assert(levelsMenu != null);
         levelsMenu.Load(LevelResource);
 
         Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.UIClick, null);

@@ -632,10 +632,10 @@ public class LevelController : IntroOutroAnimationBehaviour {
     }
 
     private void OnGameStarted() {
-        PlayerController pc = PlayerController.Instance;
-        if (pc.HasPlayers) {
+        PlayerController playerController = PlayerController.Instance;
+        if (playerController.HasPlayers) {
             // Trigger activators on starting position
-            PlayerLevelObject player = pc.GetPlayer(0);
+            PlayerLevelObject player = playerController.GetPlayer(0);
             TriggerActivators(player.Position);
         }
         HasGameStarted = true;
@@ -780,14 +780,14 @@ public class LevelController : IntroOutroAnimationBehaviour {
             yield return null;
         }
 
-        HudManager hm = HudManager.Instance;
+        HudManager hudManager = HudManager.Instance;
         if (LevelData.IsSplash) {
             while (!Input.anyKeyDown) {
                 yield return null;
             }
         }
         else {
-            hm.PlayGameOverAnim();
+            hudManager.PlayGameOverAnim();
             while (!Input.anyKeyDown) {
                 yield return null;
             }
@@ -799,7 +799,7 @@ public class LevelController : IntroOutroAnimationBehaviour {
             yield return null;
         }
 
-        hm.SetGameOverEnabled(false);
+        hudManager.SetGameOverEnabled(false);
 
         EventManager.Instance.BroadcastEvent(EventManager.Event.UIClick);
 
@@ -1123,13 +1123,13 @@ public class LevelController : IntroOutroAnimationBehaviour {
             positions = GetPositions();
         }
 
-        PlayerController pc = PlayerController.Instance;
+        PlayerController playerController = PlayerController.Instance;
 
         // With no player the wipe starts from cell (0, 0).
         Vector2 playerPos = Vector2.zero;
 
-        if (pc.HasPlayers) {
-            PlayerLevelObject player = pc.GetPlayer(0);
+        if (playerController.HasPlayers) {
+            PlayerLevelObject player = playerController.GetPlayer(0);
             playerPos = player.Position.ToVector2();
         }
 
@@ -1141,8 +1141,8 @@ public class LevelController : IntroOutroAnimationBehaviour {
         });
 
         if (anim == "Intro" && !CurrentAnimIsReveal) {
-            for (int i = 0, numPlayers = pc.NumPlayers; i < numPlayers; ++i) {
-                PlayerLevelObject player = pc.GetPlayer(i);
+            for (int i = 0, numPlayers = playerController.NumPlayers; i < numPlayers; ++i) {
+                PlayerLevelObject player = playerController.GetPlayer(i);
                 // Reassigning the position is used to place each player before the wipe; the
                 // property setter does the work.
                 player.Position = player.Position;

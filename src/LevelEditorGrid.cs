@@ -122,9 +122,9 @@ public class LevelEditorGrid : MonoBehaviour
             for (int j = 0; j < 16; j++)
             {
                 // Flips rows so row 0 is drawn at the top.
-                int jj = 16 - i - 1;
+                int row = 16 - i - 1;
 
-                GLExtensions.DrawGridElement(j, jj, tileSize, centreOffset, lineLength);
+                GLExtensions.DrawGridElement(j, row, tileSize, centreOffset, lineLength);
             }
         }
 

@@ -17,9 +17,9 @@ public class Ping : MonoBehaviour
         if (m_pingFx)
         {
             // Includes the root system itself, so every nested emitter gets the same start colour.
-            ParticleSystem[] pss = m_pingFx.GetComponentsInChildren<ParticleSystem>( );
+            ParticleSystem[] particleSystems = m_pingFx.GetComponentsInChildren<ParticleSystem>( );
 
-            foreach (var ps in pss)
+            foreach (var ps in particleSystems)
             {
                 var mainModule      = ps.main;
                 mainModule.startColor = colour;
