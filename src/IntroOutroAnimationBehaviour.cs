@@ -216,10 +216,10 @@ public abstract class IntroOutroAnimationBehaviour : MonoBehaviour
         timer = 0f;
 
         // Remaining time
-        float r = totalTime - totalTimer;
+        float remaining = totalTime - totalTimer;
 
         // Hang around for the rest of the anim to finish
-        for (timer = 0f; timer < r; )
+        for (timer = 0f; timer < remaining; )
         {
             float dt = Time.deltaTime;
             totalTimer += dt;

@@ -394,10 +394,10 @@ public class LevelController : IntroOutroAnimationBehaviour {
     /// completes on its own. Otherwise the stuck-crate check runs after each change.
     /// </summary>
     public void CheckLevelComplete(bool forceComplete) {
-        bool anyTargetsToComplete = false;
-        anyTargetsToComplete |= UpdateTargetsComplete() && m_targets.Length != 0;
+        bool allTargetsComplete = false;
+        allTargetsComplete |= UpdateTargetsComplete() && m_targets.Length != 0;
 
-        if (forceComplete || anyTargetsToComplete) {
+        if (forceComplete || allTargetsComplete) {
             OnGameOver();
         }
         else {

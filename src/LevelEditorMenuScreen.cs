@@ -633,15 +633,15 @@ public class LevelEditorMenuScreen : MenuScreen, IPointerDownHandler, IPointerUp
 
 	private LevelListItem AddLevelListItem(string levelName, string levelPath)
 	{
-		LevelListItem levelListitemComponent = Instantiate(m_levelListItemPrefab);
-		levelListitemComponent.SetName(levelName);
-		levelListitemComponent.ClickHandler += OnItemClicked;
-		levelListitemComponent.LevelPath = levelPath;
-		levelListitemComponent.RefreshWorkshopIcon();
+		LevelListItem levelListItem = Instantiate(m_levelListItemPrefab);
+		levelListItem.SetName(levelName);
+		levelListItem.ClickHandler += OnItemClicked;
+		levelListItem.LevelPath = levelPath;
+		levelListItem.RefreshWorkshopIcon();
 
-		m_levelsList.AddItem(levelListitemComponent.gameObject, levelListitemComponent, true);
+		m_levelsList.AddItem(levelListItem.gameObject, levelListItem, true);
 
-		return levelListitemComponent;
+		return levelListItem;
     }
 
 	private void OnItemClicked(LevelListItem item)

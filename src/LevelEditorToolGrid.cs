@@ -62,14 +62,14 @@ public class LevelEditorToolGrid : MonoBehaviour
 
 		GL.LoadPixelMatrix();
 
-		RectTransform canvasRect = transform as RectTransform;
-		Rect rectTransform = canvasRect.rect;
+		RectTransform rectTransform = transform as RectTransform;
+		Rect rect = rectTransform.rect;
 
 		// Scale relative to the canvas
 		float scale = transform.lossyScale.x / m_canvas.transform.lossyScale.x;
 		scale *= m_canvas.scaleFactor;
 
-		Vector2 size = new Vector2(rectTransform.width, rectTransform.height) * scale;
+		Vector2 size = new Vector2(rect.width, rect.height) * scale;
 
 		Vector2 canvasWorldPos = new Vector2(transform.position.x, transform.position.y);
 		canvasWorldPos = cam.WorldToScreenPoint(canvasWorldPos);

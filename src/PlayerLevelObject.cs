@@ -352,10 +352,10 @@ public class PlayerLevelObject : LevelObject
             for (int i = 0; i < crate.ChordCrates.Length; i++) {
                 CrateLevelObject chordCrate = crate.ChordCrates[i];
                 var currentPosition = chordCrate.Position;
-                var playerEndPosition = chordCrate.Position + move.Delta;
+                var crateEndPosition = chordCrate.Position + move.Delta;
                 // Each chord crate's grid cell is updated before EndMove, which is passed its
                 // previous position.
-                m_runtimeLevel.SetObjectPosition(chordCrate, playerEndPosition, false);
+                m_runtimeLevel.SetObjectPosition(chordCrate, crateEndPosition, false);
                 chordCrate.EndMove(currentPosition);
             }
         }
