@@ -136,7 +136,7 @@ public class CrateLevelObject : LevelObject {
       const float duration = 0.3f;
       for (int i = 0, iMax = m_chordLinks.Length; i < iMax; ++i) {
         // Intro tweens alpha from 0 to 1 over 0.3 seconds; the outro tweens from 1 to 0.
-        var tween = m_chordLinks[i].ZKalphaTo(intro ? toAlpha : endAlpha, duration).setFrom(intro ? endAlpha : toAlpha).start();
+        m_chordLinks[i].ZKalphaTo(intro ? toAlpha : endAlpha, duration).setFrom(intro ? endAlpha : toAlpha).start();
       }
     }
   }

@@ -167,7 +167,7 @@ public abstract class IntroOutroAnimationBehaviour : MonoBehaviour
         int lastIndex = indices[indices.Count - 1];
 
         // Gap between starts; for example 20 indices over 2 seconds start one every 0.1 seconds.
-        float time = duration / (float)indices.Count;
+        float time = duration / indices.Count;
 
         float clipLength = animators[lastIndex].GetClipLength(anim);
 

@@ -125,8 +125,7 @@ public class KeyboardController : IInputController
 	public bool IsDirectionKey(PlayerController.Direction direction)
 	{
 		// This reads live input, so it is true on every frame the key is held.
-		PlayerController.Direction dir = GetMoveDirection();
-		return dir == direction;
+		return GetMoveDirection() == direction;
 	}
 
 	/**

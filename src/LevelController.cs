@@ -551,8 +551,7 @@ public class LevelController : IntroOutroAnimationBehaviour {
     /// </summary>
     private void OnGroundObjectCreated(Vector2I pos, SpriteRenderer spriteRenderer, bool groundEnabled) {
         int index = pos.x + pos.y * GridSize;
-        int groundBatchHandle = m_groundBatch.Add(spriteRenderer);
-        m_groundBatchHandles[index] = groundBatchHandle;
+        m_groundBatchHandles[index] = m_groundBatch.Add(spriteRenderer);
 
         GameObject groundObj = spriteRenderer.gameObject;
         m_groundAnimators[index] = groundObj.GetComponent<Animator>();
@@ -579,8 +578,7 @@ public class LevelController : IntroOutroAnimationBehaviour {
         PlayerController.Instance.ClearPlayers();
         m_runtimeLevel.Clear(false);
 
-        int groundSize = NumGridCells;
-        Debug.Assert(m_groundAnimators.Length == groundSize);
+        Debug.Assert(m_groundAnimators.Length == NumGridCells);
         System.Array.Clear(m_groundAnimators, 0, m_groundAnimators.Length);
 
         // Generates the level objects.
@@ -627,8 +625,6 @@ public class LevelController : IntroOutroAnimationBehaviour {
         // Meshes are built here...
         batchRenderer.BuildMeshes();
         batchRenderer.SetVisible(true);
-
-        int numPlayers = PlayerController.Instance.NumPlayers;
     }
 
     private void OnGameStarted() {

@@ -614,8 +614,7 @@ public class LevelData : ScriptableObject, ISerializationCallbackReceiver
             return null;
         }
 
-        List<LevelObjectData> list = m_levelObjects[x + y * X_SIZE];
-        return list;
+        return m_levelObjects[x + y * X_SIZE];
     }
 
     public event Action<List<string>> ObjectsRemovedHandler;

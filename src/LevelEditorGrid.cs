@@ -108,7 +108,7 @@ public class LevelEditorGrid : MonoBehaviour
 
         // Converts rect units to screen pixels; e.g. at a canvas scaleFactor of 2 with matching
         // lossy scales, a 512-unit rect spans 1024 pixels.
-        float scaleFactor = ((RectTransform)transform).lossyScale.x / m_canvas.transform.lossyScale.x * m_canvas.scaleFactor;
+        float scaleFactor = transform.lossyScale.x / m_canvas.transform.lossyScale.x * m_canvas.scaleFactor;
         Vector2 gridSize = new Vector2(rect.width, rect.height) * scaleFactor;
         Vector2 centreOffset = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) - gridSize * 0.5f;
 

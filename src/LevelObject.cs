@@ -120,8 +120,7 @@ public abstract class LevelObject : MonoBehaviour, IComparable
         if (Sprite && m_updateColour) {
             // Colour is chosen per row of the colour set, so moving vertically changes colour and
             // moving horizontally does not.
-            Color targetColour = PackManager.Instance.CurrentColourSet.GetColour(Position.y);
-            Sprite.color = targetColour;
+            Sprite.color = PackManager.Instance.CurrentColourSet.GetColour(Position.y);
         }
     }
 

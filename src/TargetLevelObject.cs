@@ -334,15 +334,13 @@ public class TargetLevelObject : LevelObject, ITarget
 
         // Any move that is not to the right within this row counts as moving away: the end
         // detaches and snaps back.
-        PlayerLevelObject p = player as PlayerLevelObject;
-
         // Special case for movement away from target in the same row.
         if(Position.y != dest.y || dest.x <= Position.x)
         {
             // The retract sound only plays if the player had actually left the target cell.
-            if (!p.Position.Equals(Position))
+            if (!player.Position.Equals(Position))
                 Singleton<SoundPlayer>.Instance.Play(m_retractClip, 0.0f, 1.0f, 0.0f, 1.0f, false);
-            p.AttachExtended(null);
+            player.AttachExtended(null);
             Debug.Assert(!m_playerAttached);
 
             // An end already in position stays put. Otherwise it lerps back to this target's own
@@ -365,7 +363,6 @@ public class TargetLevelObject : LevelObject, ITarget
         if (IsExtendedInPosition)
             return;
 
-        PlayerLevelObject p = player as PlayerLevelObject;
         // Only moves to the right within this row drag the end along. Other moves are handled by
         // OnPlayerBeginMove.
         if(Position.y != dest.y || dest.x <= Position.x)
@@ -373,7 +370,7 @@ public class TargetLevelObject : LevelObject, ITarget
 
         m_doLerp = true;
         enabled = true;
-        m_lerpTarget = p.transform;
+        m_lerpTarget = player.transform;
 
         if (m_batch != null)
         {
@@ -391,19 +388,18 @@ public class TargetLevelObject : LevelObject, ITarget
 
     public void OnPlayerEndMove(PlayerLevelObject player)
     {
-        PlayerLevelObject p = player as PlayerLevelObject;
         // Only a player standing to the right in this row can have dragged the end.
-        if(Position.y != p.Position.y || p.Position.x <= Position.x)
+        if(Position.y != player.Position.y || player.Position.x <= Position.x)
             return;
 
         // The end locks only when the player lands exactly on ExtendedEndX. Overshooting or
         // stopping short leaves the drag running.
-        if (p.Position.x == ExtendedEndX)
+        if (player.Position.x == ExtendedEndX)
         {
             IsExtendedInPosition = true;
             UpdateExtendedEnd();
 
-            p.AttachExtended(null);
+            player.AttachExtended(null);
             Debug.Assert(!m_playerAttached);
 
             m_doLerp = false;
