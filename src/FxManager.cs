@@ -213,8 +213,8 @@ public class FxManager : Singleton<FxManager>{
         m_numEmitPositions = 0;
         // Records at most one position per cell: the first target found, then breaks to the next
         // cell.
-        for (int x = 0; x < 16; x ++){
-            for (int y = 0; y < 16; y ++){
+        for (int x = 0; x < LevelData.X_SIZE; x ++){
+            for (int y = 0; y < LevelData.Y_SIZE; y ++){
                 var objects = runtimeLevel.GetObjects(x, y);
                 if (objects == null){ continue; }
                 

@@ -105,7 +105,7 @@ public abstract class IntroOutroAnimationBehaviour : MonoBehaviour
                     Vector2I v = positions[j];
                     // Animator index i is matched as x + y * 16, so the animators list is taken to
                     // be a grid 16 wide.
-                    if (v.x + v.y * 16 == i)
+                    if (v.x + v.y * LevelData.X_SIZE == i)
                     {
                         good = true;
                         break;

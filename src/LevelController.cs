@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 public class LevelController : IntroOutroAnimationBehaviour {
 
-    private const int GridSize = 16;
+    private const int GridSize = LevelData.X_SIZE;
 
     private const int NumGridCells = GridSize * GridSize;
 

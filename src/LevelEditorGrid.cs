@@ -112,17 +112,17 @@ public class LevelEditorGrid : MonoBehaviour
         Vector2 gridSize = new Vector2(rect.width, rect.height) * scaleFactor;
         Vector2 centreOffset = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) - gridSize * 0.5f;
 
-        float tileSize = gridSize.x / 16f;
+        float tileSize = gridSize.x / LevelData.X_SIZE;
         // Line length scales with screen width from a 2560-pixel reference, e.g. 10 becomes 5 at
         // 1280 pixels.
         float lineLength = m_lineLength * Screen.width / 2560f;
 
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < LevelData.Y_SIZE; i++)
         {
-            for (int j = 0; j < 16; j++)
+            for (int j = 0; j < LevelData.X_SIZE; j++)
             {
                 // Flips rows so row 0 is drawn at the top.
-                int row = 16 - i - 1;
+                int row = LevelData.Y_SIZE - i - 1;
 
                 GLExtensions.DrawGridElement(j, row, tileSize, centreOffset, lineLength);
             }
@@ -132,14 +132,14 @@ public class LevelEditorGrid : MonoBehaviour
         {
             Vector2I h = m_highlights[i];
             // Highlights outside the 16x16 range are silently ignored.
-            if (h.x >= 0 && h.x < 16 && h.y >= 0 && h.y < 16)
+            if (h.x >= 0 && h.x < LevelData.X_SIZE && h.y >= 0 && h.y < LevelData.Y_SIZE)
             {
                 Color highlightColour = colourSet.GetColour(m_highlightColourType);
                 highlightColour.a = m_alpha;
                 m_mat.color = highlightColour;
                 m_mat.SetPass(0);
 
-                GLExtensions.DrawGridElement(h.x, 16 - h.y - 1, tileSize, centreOffset, lineLength);
+                GLExtensions.DrawGridElement(h.x, LevelData.Y_SIZE - h.y - 1, tileSize, centreOffset, lineLength);
             }
         }
 

@@ -287,7 +287,7 @@ public class LevelEditorMenuScreen : MenuScreen, IPointerDownHandler, IPointerUp
 		{
 			Vector2I cellPosition = GetCellPosition(Input.mousePosition);
 			// Presses outside the 16 by 16 grid never reach the tool.
-			if (cellPosition.x >= 0 && cellPosition.x < 16 && cellPosition.y >= 0 && cellPosition.y < 16)
+			if (cellPosition.x >= 0 && cellPosition.x < LevelData.X_SIZE && cellPosition.y >= 0 && cellPosition.y < LevelData.Y_SIZE)
 			{
 				m_currentLevelEditorTool.OnMouseDown(cellPosition);
 			}
@@ -300,7 +300,7 @@ public class LevelEditorMenuScreen : MenuScreen, IPointerDownHandler, IPointerUp
 		if (m_currentLevelEditorTool != null)
 		{
 			Vector2I cellPosition = GetCellPosition(Input.mousePosition);
-			if (cellPosition.x >= 0 && cellPosition.x < 16 && cellPosition.y >= 0 && cellPosition.y < 16)
+			if (cellPosition.x >= 0 && cellPosition.x < LevelData.X_SIZE && cellPosition.y >= 0 && cellPosition.y < LevelData.Y_SIZE)
 			{
 				m_currentLevelEditorTool.OnMouseUp(cellPosition);
 			}
@@ -507,7 +507,7 @@ public class LevelEditorMenuScreen : MenuScreen, IPointerDownHandler, IPointerUp
 			Vector2I cellPosition = GetCellPosition(Input.mousePosition);
 			// Dragging off the grid returns early, so this frame's autosave countdown below is
 			// skipped as well.
-			if (cellPosition.x < 0 || cellPosition.x >= 16 || cellPosition.y < 0 || cellPosition.y >= 16)
+			if (cellPosition.x < 0 || cellPosition.x >= LevelData.X_SIZE || cellPosition.y < 0 || cellPosition.y >= LevelData.Y_SIZE)
 			{
 				return;
 			}

@@ -19,7 +19,7 @@ public class PlayerController : Singleton<PlayerController>
         Down,
     }
 
-    private const int GridSize = 16;
+    private const int GridSize = LevelData.X_SIZE;
 
     // Time a single step takes, in seconds
     [SerializeField]
