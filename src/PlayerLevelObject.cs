@@ -314,8 +314,8 @@ public class PlayerLevelObject : LevelObject
             }
 
             Quaternion r = Quaternion.AngleAxis(angle, Vector3.back);
-            Quaternion t2 = move.DrumPivotInitialOrientation * r;
-            drumPivot.SetRotation(t2, true);
+            Quaternion rotation = move.DrumPivotInitialOrientation * r;
+            drumPivot.SetRotation(rotation, true);
         }
 
         if (m_linksContainer) {

@@ -59,9 +59,9 @@ public class TargetLevelObject : LevelObject, ITarget
 
     public override void Spawn(LevelObjectData data, GameObject root, int x, int y, RuntimeLevel runtimeLevel)
     {
-        BatchRenderer br = Singleton<BatchRenderer>.Instance;
-        if (br.enabled && br.HasBatch(m_batchType))
-            m_batch = br.GetBatch(m_batchType);
+        BatchRenderer batchRenderer = Singleton<BatchRenderer>.Instance;
+        if (batchRenderer.enabled && batchRenderer.HasBatch(m_batchType))
+            m_batch = batchRenderer.GetBatch(m_batchType);
 
         m_targetData = (TargetLevelObjectData)data;
         Debug.Assert(m_targetData != null);
@@ -286,8 +286,8 @@ public class TargetLevelObject : LevelObject, ITarget
 
     public override void Play(float delay)
     {
-        SampleSet ss = Singleton<SampleSet>.Instance;
-        SoundPlayer sp = Singleton<SoundPlayer>.Instance;
+        SampleSet samples = Singleton<SampleSet>.Instance;
+        SoundPlayer soundPlayer = Singleton<SoundPlayer>.Instance;
         int y = Position.y;
         // In the level editor, targets always play the filled goal sound, so the layout can be
         // heard without crates.
@@ -296,21 +296,21 @@ public class TargetLevelObject : LevelObject, ITarget
             if (IsExtended)
             {
                 // The held note lasts one sixteenth per step of ExtendedDuration.
-                sp.Play(ss.GoalExtendedNotes[y], delay, 0.8f,
+                soundPlayer.Play(samples.GoalExtendedNotes[y], delay, 0.8f,
                     Singleton<Sequencer>.Instance.SixteenthDuration * ExtendedDuration,
                     1.0f, false);
             }
 
-            var goalClip = ss.GoalNotes[y];
+            var goalClip = samples.GoalNotes[y];
             if (goalClip)
-                sp.Play(goalClip, delay, 0.75f, 0.0f, 1.0f, false);
+                soundPlayer.Play(goalClip, delay, 0.75f, 0.0f, 1.0f, false);
         }
         else
         {
-            sp.Play(ss.TargetNotes[y], delay, 1.0f, 0.0f, 1.0f, false);
+            soundPlayer.Play(samples.TargetNotes[y], delay, 1.0f, 0.0f, 1.0f, false);
             if (IsExtended && IsExtendedInPosition)
             {
-                sp.Play(ss.TargetExtendedNotes[y], delay, 1.0f,
+                soundPlayer.Play(samples.TargetExtendedNotes[y], delay, 1.0f,
                     Singleton<Sequencer>.Instance.SixteenthDuration * ExtendedDuration,
                     1.0f, false);
             }
@@ -472,8 +472,8 @@ public class TargetLevelObject : LevelObject, ITarget
 
     void CreateExtended(int x, int y)
     {
-        var lc = LevelController.Instance;
-        GameObject handleTileResource = lc.ExtendedTargetLinePrefab;
+        var levelController = LevelController.Instance;
+        GameObject handleTileResource = levelController.ExtendedTargetLinePrefab;
 
         Vector3 edge = new Vector3(x, -y);
         float w = ExtendedEndX - x - 0.5f;
@@ -484,7 +484,7 @@ public class TargetLevelObject : LevelObject, ITarget
         // Shadow.
         if (m_extendedLineShadow == null)
             m_extendedLineShadow = Instantiate(
-                lc.ExtendedTargetShadowLinePrefab, edge, Quaternion.identity);
+                levelController.ExtendedTargetShadowLinePrefab, edge, Quaternion.identity);
         Transform shadowLine = m_extendedLineShadow.transform;
         shadowLine.localScale = new Vector3(w, 1.0f, 1.0f);
         shadowLine.parent = transform;
@@ -602,8 +602,8 @@ public class TargetLevelObject : LevelObject, ITarget
         if (m_chordTargets == null || m_chordTargets.Length <= 1)
             return;
 
-        var lc = LevelController.Instance;
-        GameObject handleLinkResource = lc.ChordLinkTargetPrefab;
+        var levelController = LevelController.Instance;
+        GameObject handleLinkResource = levelController.ChordLinkTargetPrefab;
 
         // Find next chord target.
         TargetLevelObject nextTarget = null;
