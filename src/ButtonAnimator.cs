@@ -45,9 +45,9 @@ public class ButtonAnimator : MonoBehaviour
         enabled = false;
         m_button = GetComponent<Button>();
 
-        EventManager em = Singleton<EventManager>.Instance;
-        em.RegisterEventCallback(EventManager.Event.ReturnToMainMenu, ResetColours);
-        em.RegisterEventCallback(EventManager.Event.GameReset, ResetColours);
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        eventManager.RegisterEventCallback(EventManager.Event.ReturnToMainMenu, ResetColours);
+        eventManager.RegisterEventCallback(EventManager.Event.GameReset, ResetColours);
 
         if (m_pingFx)
         {
@@ -57,12 +57,12 @@ public class ButtonAnimator : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager em = Singleton<EventManager>.Instance;   
+        EventManager eventManager = Singleton<EventManager>.Instance;   
 
-        if (em != null)
+        if (eventManager != null)
         {
-            em.DeregisterEventCallback(EventManager.Event.ReturnToMainMenu, ResetColours);
-            em.DeregisterEventCallback(EventManager.Event.GameReset, ResetColours);
+            eventManager.DeregisterEventCallback(EventManager.Event.ReturnToMainMenu, ResetColours);
+            eventManager.DeregisterEventCallback(EventManager.Event.GameReset, ResetColours);
         }
 
         if (Singleton<Sequencer>.Instance == null || m_pingFx == null)

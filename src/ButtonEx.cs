@@ -61,17 +61,17 @@ public class ButtonEx : Button {
 
         // MenuManager may be absent. The blocked sound is then skipped, but navigation still
         // returns null.
-        var mm = MenuManager.Instance;
+        var menuManager = MenuManager.Instance;
         if(m_upGoesNowhere) {
-            if(mm)
-                mm.PlayBlocked(Vector2I.up);
+            if(menuManager)
+                menuManager.PlayBlocked(Vector2I.up);
             return null;
         }
             
         // A null result means nothing lies above, so the blocked sound plays here as well.
         var selectable = base.FindSelectableOnUp();
-        if(selectable == null && mm)
-            mm.PlayBlocked(Vector2I.up);
+        if(selectable == null && menuManager)
+            menuManager.PlayBlocked(Vector2I.up);
     
         return selectable;        
     }  
@@ -81,16 +81,16 @@ public class ButtonEx : Button {
     /// </summary>
     public override Selectable FindSelectableOnDown() {
 
-        var mm = MenuManager.Instance;
+        var menuManager = MenuManager.Instance;
         if(m_downGoesNowhere) {
-            if(mm)
-                mm.PlayBlocked(Vector2I.down);
+            if(menuManager)
+                menuManager.PlayBlocked(Vector2I.down);
             return null;
         }
 
         Selectable selectable = base.FindSelectableOnDown();
-        if(selectable == null && mm)
-            mm.PlayBlocked(Vector2I.down);
+        if(selectable == null && menuManager)
+            menuManager.PlayBlocked(Vector2I.down);
 
         return selectable;
     }

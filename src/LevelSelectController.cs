@@ -344,11 +344,11 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
         // The instance is cleared so that Instance searches the scene again on next use.
         s_instance = null;
 
-        EventManager em = Singleton<EventManager>.Instance;
+        EventManager eventManager = Singleton<EventManager>.Instance;
         // The EventManager may already be gone during shutdown.
-        if (em != null)
+        if (eventManager != null)
         {
-            em.DeregisterEventCallback(EventManager.Event.CloudDataUpdated, OnCloudDataUpdated);
+            eventManager.DeregisterEventCallback(EventManager.Event.CloudDataUpdated, OnCloudDataUpdated);
         }
     }
 
@@ -414,12 +414,12 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
         if (m_introAudioClip)
 		    m_audio.PlayOneShot(m_introAudioClip);
 
-		SaveController sc = Singleton<SaveController>.Instance;
+		SaveController saveController = Singleton<SaveController>.Instance;
 
 		// The value is read and cleared before anything else, so a later refresh does not count
 		// the same completion again.
-		LevelData lastCompletedLevel = sc.LastCompletedLevel;
-		sc.LastCompletedLevel = null;
+		LevelData lastCompletedLevel = saveController.LastCompletedLevel;
+		saveController.LastCompletedLevel = null;
 
 		List<Level> pendingUnlock = new List<Level>(3);
 		Pack packToSave = null;
@@ -453,7 +453,7 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
 
         if (packToSave != null)
         {
-            sc.SavePackData(packToSave);
+            saveController.SavePackData(packToSave);
         }
 
         Singleton<SaveController>.Instance.Synchronise();
@@ -484,7 +484,7 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
             string packLevelStr = packToSave == null ? "none": packToSave.Name;
             string levelStr = lastLevelPlayed.name;
             string totalStr = string.Format("{0}|{1}", packLevelStr, levelStr);
-            sc.SetString(SaveController.Keys.LastLevelPlayed, totalStr);
+            saveController.SetString(SaveController.Keys.LastLevelPlayed, totalStr);
         }
 
         // The stored last level may belong to another pack, in which case FindLevel returns null;
@@ -548,7 +548,7 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
 
                 int numStars = 0;
 
-                ProgressController pc = Singleton<ProgressController>.Instance;
+                ProgressController progressController = Singleton<ProgressController>.Instance;
                 bool waiting = false;
 
                 // Stars are awarded one at a time. The callback clears 'waiting', and the inner
@@ -562,7 +562,7 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
                         yield return null;
                     }
 
-                    pc.PlayPingStar(() =>
+                    progressController.PlayPingStar(() =>
                     {
                         AddStars(1, true);
                         // numStars is read here before it is incremented, so the first ping gets

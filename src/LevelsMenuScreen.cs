@@ -197,11 +197,11 @@ public class LevelsMenuScreen : MenuScreen
         }
 
         // The last completed level will be non-null if the player has just completed a level.
-        SaveController sc = Singleton<SaveController>.Instance;
-        LevelData lastCompletedLevel = sc.LastCompletedLevel;
+        SaveController saveController = Singleton<SaveController>.Instance;
+        LevelData lastCompletedLevel = saveController.LastCompletedLevel;
         // Cleared as soon as it is read, so the pack-complete check fires on only one refresh
         // after a level is finished.
-        sc.LastCompletedLevel = null;
+        saveController.LastCompletedLevel = null;
 
         List<Level> pendingUnlock = new List<Level>(3);
         Pack updatedPack = null;
@@ -229,7 +229,7 @@ public class LevelsMenuScreen : MenuScreen
         // Update pack save data
         if (updatedPack != null)
         {
-            sc.SavePackData(updatedPack);
+            saveController.SavePackData(updatedPack);
         }
 
         yield return MenuManager.Instance.ShowBgElements();
@@ -257,7 +257,7 @@ public class LevelsMenuScreen : MenuScreen
             string packName = pack == null ? "none" : pack.Name;
             string levelName = selectedLevel.name;
             string lastLevelPlayed = string.Format("{0}|{1}", packName, levelName);
-            sc.SetString(SaveController.Keys.LastLevelPlayed, lastLevelPlayed);
+            saveController.SetString(SaveController.Keys.LastLevelPlayed, lastLevelPlayed);
         }
 
         Level lastLevel = FindLevel(selectedLevel);
@@ -270,10 +270,10 @@ public class LevelsMenuScreen : MenuScreen
         // Show the selected level with its flashing arrows indicator and select it in the EventSystem (so keyboard navigation works)
         m_selectedLevel.Set(lastLevel, force: true);
         m_selectedLevel.PlaySelectedFx();
-        var es = EventSystem.current;
-        es.SetSelectedGameObject(lastLevel.gameObject);
+        var eventSystem = EventSystem.current;
+        eventSystem.SetSelectedGameObject(lastLevel.gameObject);
         // Also set as the first selection so controller navigation starts on this level.
-        es.firstSelectedGameObject = lastLevel.gameObject;
+        eventSystem.firstSelectedGameObject = lastLevel.gameObject;
 
         // More responsive UI if there's a slight delay before new unlocked levels self-declare themselves.
         yield return new WaitForSeconds(m_newUnlockDisplayDelayTime);
@@ -324,7 +324,7 @@ public class LevelsMenuScreen : MenuScreen
             
             // Play a bunch of special VFX A go-go!
             int numStars = 0;
-            ProgressController pc = Singleton<ProgressController>.Instance;
+            ProgressController progressController = Singleton<ProgressController>.Instance;
             bool waiting = false;
             // Plays one star ping at a time, waiting for each callback before starting the next.
             // The test runs before each wait, so the last ping starts as the count reaches
@@ -336,7 +336,7 @@ public class LevelsMenuScreen : MenuScreen
                     yield return null;
                 }
 
-                pc.PlayPingStar(() =>
+                progressController.PlayPingStar(() =>
                     {
                         AddStars(numStars: 1, animate: true);
                         Singleton<ProgressController>.Instance.Ping(numStars);
@@ -395,20 +395,20 @@ public class LevelsMenuScreen : MenuScreen
         /// Hide the current highlighted level
         m_selectedLevel.Hide(fadeOut: true);
 
-        MenuManager mm = MenuManager.Instance;
+        MenuManager menuManager = MenuManager.Instance;
         
         if (loadingLevel)
         {
             // Replace the MenuBg
-            mm.ChangeMenu("");
-            while (mm.IsAnimating)
+            menuManager.ChangeMenu("");
+            while (menuManager.IsAnimating)
             {
                 yield return null;
             }
         }
         else
         {
-            yield return mm.HideBgElements();
+            yield return menuManager.HideBgElements();
         }
     }
 
@@ -456,8 +456,8 @@ public class LevelsMenuScreen : MenuScreen
             return;
         }
 
-        var es = EventSystem.current;
-        GameObject go = es.currentSelectedGameObject;
+        var eventSystem = EventSystem.current;
+        GameObject go = eventSystem.currentSelectedGameObject;
 
         if (go != m_lastSelection)
         {
@@ -479,7 +479,7 @@ public class LevelsMenuScreen : MenuScreen
                     else
                     {
                         // Leave selection unchanged
-                        es.SetSelectedGameObject(m_lastSelection);
+                        eventSystem.SetSelectedGameObject(m_lastSelection);
                         go = m_lastSelection;
                     }
                 }
@@ -518,12 +518,12 @@ public class LevelsMenuScreen : MenuScreen
 
     private void AnimatePackSelectButtons(bool show)
     {
-        PackManager pm = PackManager.Instance;
-        bool completeTutorials = pm.AreTutorialsComplete;
+        PackManager packManager = PackManager.Instance;
+        bool completeTutorials = packManager.AreTutorialsComplete;
 
         // Pack arrows are offered only once the tutorials are complete.
-        bool hasPrevLevelPack = pm.HasPrevLevelPack() && completeTutorials;
-        bool hasNextLevelPack = pm.HasNextLevelPack() && completeTutorials;
+        bool hasPrevLevelPack = packManager.HasPrevLevelPack() && completeTutorials;
+        bool hasNextLevelPack = packManager.HasNextLevelPack() && completeTutorials;
 
         // Show only adds arrows and hide only removes arrows that have no target pack, so a pack
         // change keeps arrows that are still valid in place.
@@ -551,12 +551,12 @@ public class LevelsMenuScreen : MenuScreen
     private void OnLeftClick()
     {
         EventSystem.current.SetSelectedGameObject(null);
-        PackManager pm = PackManager.Instance;
+        PackManager packManager = PackManager.Instance;
         // false steps to the previous pack and true, in OnRightClick, to the next. Selection is
         // cleared first so no stale level stays focused while the grid reloads.
-        var nextLevelPack = pm.GetNextLevelPack(pm.SelectedLevelPack, false);
+        var nextLevelPack = packManager.GetNextLevelPack(packManager.SelectedLevelPack, false);
         Debug.Assert(nextLevelPack != null);
-        pm.SelectPack(nextLevelPack, bPlayAudio:false);
+        packManager.SelectPack(nextLevelPack, bPlayAudio:false);
         LoadLevelPack(nextLevelPack);
     }
 
@@ -565,10 +565,10 @@ public class LevelsMenuScreen : MenuScreen
     private void OnRightClick()
     {
         EventSystem.current.SetSelectedGameObject(null);
-        PackManager pm = PackManager.Instance;
-        var nextLevelPack = pm.GetNextLevelPack(pm.SelectedLevelPack, true);
+        PackManager packManager = PackManager.Instance;
+        var nextLevelPack = packManager.GetNextLevelPack(packManager.SelectedLevelPack, true);
         Debug.Assert(nextLevelPack != null);
-        pm.SelectPack(nextLevelPack, bPlayAudio: false);
+        packManager.SelectPack(nextLevelPack, bPlayAudio: false);
         LoadLevelPack(nextLevelPack);
     }
 

@@ -22,12 +22,12 @@ public class MenuInitialiser : MonoBehaviour
 
     void OnSystemInitialised()
     {
-        MenuManager mm = MenuManager.Instance;
+        MenuManager menuManager = MenuManager.Instance;
 
         // Assign each menu to the manager
         for (int i = 0; i < m_menuScreens.Length; ++i)
         {
-			mm.RegisterMenuScreen(m_menuScreens[i], m_parentCanvas);
+			menuManager.RegisterMenuScreen(m_menuScreens[i], m_parentCanvas);
         }
 
         // Load the default menu

@@ -72,9 +72,9 @@ public class Notification : MonoBehaviour
         // SinglePack badges are updated by their PackButton rather than by events.
         if (m_notificationType != NotificationType.SinglePack)
         {
-            EventManager em = Singleton<EventManager>.Instance;
-            em.RegisterEventCallback(EventManager.Event.StarsUpdated, OnStarsUpdated);
-            em.RegisterEventCallback(EventManager.Event.MainMenuLoaded, OnStarsUpdated);
+            EventManager eventManager = Singleton<EventManager>.Instance;
+            eventManager.RegisterEventCallback(EventManager.Event.StarsUpdated, OnStarsUpdated);
+            eventManager.RegisterEventCallback(EventManager.Event.MainMenuLoaded, OnStarsUpdated);
         }
     }
 
@@ -82,14 +82,14 @@ public class Notification : MonoBehaviour
     {
         if (m_notificationType != NotificationType.SinglePack)
         {
-            EventManager em = Singleton<EventManager>.Instance;
-            if (em == null)
+            EventManager eventManager = Singleton<EventManager>.Instance;
+            if (eventManager == null)
             {
                 return;
             }
 
-            em.DeregisterEventCallback(EventManager.Event.StarsUpdated, OnStarsUpdated);
-            em.DeregisterEventCallback(EventManager.Event.MainMenuLoaded, OnStarsUpdated);
+            eventManager.DeregisterEventCallback(EventManager.Event.StarsUpdated, OnStarsUpdated);
+            eventManager.DeregisterEventCallback(EventManager.Event.MainMenuLoaded, OnStarsUpdated);
         }
     }
 

@@ -387,10 +387,10 @@ public abstract class PackButton : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager em = Singleton<EventManager>.Instance;
-        if (em)
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        if (eventManager)
         {
-            em.DeregisterEventCallback(EventManager.Event.AnimateColours, OnAnimateColours);
+            eventManager.DeregisterEventCallback(EventManager.Event.AnimateColours, OnAnimateColours);
         }
     }
 

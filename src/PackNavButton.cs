@@ -36,13 +36,13 @@ public class PackNavButton : Button
 
     public void Show()
     {
-        MenuManager mm = MenuManager.Instance;
+        MenuManager menuManager = MenuManager.Instance;
 
         float offscreenXFromCenter = GetOffscreenXPos();
 
         Vector2 fromPos = new Vector2(offscreenXFromCenter, 0.0f);
         Vector2 toPos = Vector2.zero;
-        var easing = mm.MenuItemIntroEasing;
+        var easing = menuManager.MenuItemIntroEasing;
 
         RectTransform rt = transform as RectTransform;
         rt.gameObject.SetActive(true);
@@ -53,13 +53,13 @@ public class PackNavButton : Button
 
     public void Hide()
     {
-        MenuManager mm = MenuManager.Instance;
+        MenuManager menuManager = MenuManager.Instance;
 
         float offscreenXFromCenter = GetOffscreenXPos();
 
         Vector2 fromPos = Vector2.zero;
         Vector2 toPos = new Vector2(offscreenXFromCenter, 0.0f);
-        var easing = mm.MenuItemOutroEasing;
+        var easing = menuManager.MenuItemOutroEasing;
 
         RectTransform rt = transform as RectTransform;
         // Activated before tweening so a hide also animates from centre to offscreen, and it is

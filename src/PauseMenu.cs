@@ -33,11 +33,11 @@ public class PauseMenu : MenuScreen
     {
         base.Init(parentCanvas);
 
-        EventManager em = Singleton<EventManager>.Instance;
-        if (em)
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        if (eventManager)
         {
-            em.RegisterEventCallback(EventManager.Event.Pause, OnPause);
-            em.RegisterEventCallback(EventManager.Event.LoadLevel, OnLoadLevel);
+            eventManager.RegisterEventCallback(EventManager.Event.Pause, OnPause);
+            eventManager.RegisterEventCallback(EventManager.Event.LoadLevel, OnLoadLevel);
         }
 
         // Needs a PostFx on the main camera; Blur dereferences it without a null check.
@@ -51,26 +51,26 @@ public class PauseMenu : MenuScreen
 
     private void OnRestart()
     {
-        LevelController lc = LevelController.Instance;
+        LevelController levelController = LevelController.Instance;
         // Unpause before resetting so the level restarts in a running state and the pause event
         // hides this menu.
-        lc.TogglePause();
-        lc.ResetLevel();
+        levelController.TogglePause();
+        levelController.ResetLevel();
     }
 
     private void OnBack()
     {
-        LevelController lc = LevelController.Instance;
-        lc.TogglePause();
+        LevelController levelController = LevelController.Instance;
+        levelController.TogglePause();
     }
 
     private void OnLevelSelect()
     {
-        LevelController lc = LevelController.Instance;
-        lc.TogglePause();
+        LevelController levelController = LevelController.Instance;
+        levelController.TogglePause();
 
         bool resetLevel = false;
-        lc.ReturnToMainMenu(resetLevel);
+        levelController.ReturnToMainMenu(resetLevel);
 
         // Returning to the level editor fades the score text out, delayed by the full menu
         // animation so it starts after the menu change.

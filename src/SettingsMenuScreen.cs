@@ -71,8 +71,8 @@ public class SettingsMenuScreen : MenuScreen
 
     private void OnThemeChanged(Toggle obj)
     {
-        PackManager pm = Singleton<PackManager>.Instance;
-        pm.SelectPack(obj.name, false, LevelSelectController.LoadLevelSource.ThemePackSelect);
+        PackManager packManager = Singleton<PackManager>.Instance;
+        packManager.SelectPack(obj.name, false, LevelSelectController.LoadLevelSource.ThemePackSelect);
         // The lerp time travels as the event payload; colour responders cast it to float and use
         // it as the fade duration.
         Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.AnimateColours, m_themeSelectLerpTime);
