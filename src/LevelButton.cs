@@ -29,14 +29,14 @@ public class LevelButton : Button {
         // Search collection to the side for the selectable element list.
         // If there are locked levels between then, they are skipped over.
         var screen = LevelsMenuScreen.Instance;
-        Level left = null;
+        Level above = null;
 
         Vector2I pos = m_level.Position + Vector2I.down;
         // The scan stops at y = 16, so rows at 16 or beyond are never reached.
         while(pos.y < 16) {
             var level = screen.GetLevel(pos);
             if(level != null && level.IsUnlocked) {
-                left = level;
+                above = level;
                 break;
             }
 
@@ -44,7 +44,7 @@ public class LevelButton : Button {
         }
 
         // Doesn't exist / is locked.
-        if(left == null) {
+        if(above == null) {
             MenuManager.Instance.PlayBlocked(Vector2I.up);
             // Returning this keeps the selection where it is, and the blocked sound plays instead
             // of a move.
@@ -52,9 +52,9 @@ public class LevelButton : Button {
         }
         else {
             // Tell input extensions we handled cursor movement, make sure it snaps to the correct location and selection.
-            LevelsMenuScreen.Instance.SelectLevel(left);
+            LevelsMenuScreen.Instance.SelectLevel(above);
 
-            return left.LevelButton;
+            return above.LevelButton;
         }
     }
 
@@ -66,13 +66,13 @@ public class LevelButton : Button {
         // Search collection to the side for the selectable element list.
         // If there are locked levels between then, they are skipped over.
         var screen = LevelsMenuScreen.Instance;
-        Level right = null;
+        Level below = null;
 
         Vector2I pos = m_level.Position + Vector2I.up;
         while(pos.y >= 0) {
             var level = screen.GetLevel(pos);
             if(level != null && level.IsUnlocked) {
-                right = level;
+                below = level;
                 break;
             }
 
@@ -80,15 +80,15 @@ public class LevelButton : Button {
         }
 
         // Doesn't exist / is locked.
-        if(right == null) {
+        if(below == null) {
             MenuManager.Instance.PlayBlocked(Vector2I.down);
             return this;
         }
         else {
             // Tell input extensions we handled cursor movement, make sure it snaps to the correct location and selection.
-            LevelsMenuScreen.Instance.SelectLevel(right);
+            LevelsMenuScreen.Instance.SelectLevel(below);
 
-            return right.LevelButton;
+            return below.LevelButton;
         }
     }
 

@@ -148,10 +148,10 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
         for (int i = 0; i < 3; ++i)
         {
             bool on = fxLevel > i;
-            Image iminimg = IsIphoneX ? m_fxLevelOnX[i] : m_fxLevelOn[i];
-            Image imoffimg = IsIphoneX ? m_fxLevelOffX[i] : m_fxLevelOff[i];
-            iminimg.enabled = on;
-            imoffimg.enabled = !on;
+            Image onImage = IsIphoneX ? m_fxLevelOnX[i] : m_fxLevelOn[i];
+            Image offImage = IsIphoneX ? m_fxLevelOffX[i] : m_fxLevelOff[i];
+            onImage.enabled = on;
+            offImage.enabled = !on;
         }
     }
 
@@ -177,10 +177,10 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
         for (int i = 0; i < m_levels.Length; ++i)
         {
             Level level = m_levels[i];
-            LevelPack.Level packlevel = levelPack.FindLevel(level.Position);
+            LevelPack.Level packLevel = levelPack.FindLevel(level.Position);
             // Grid cells that have no entry in the pack get a null resource, and every loop here
             // skips those cells.
-            level.LevelResource = packlevel != null ? packlevel.LevelData : null;
+            level.LevelResource = packLevel != null ? packLevel.LevelData : null;
         }
 
         if (!fromEditor)
@@ -585,12 +585,12 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
 				// path, and its Pack name is read here.
 				if(source != LoadLevelSource.ForcePackComplete)
 				{
-					Dictionary<string, object> at = new Dictionary<string, object>
+					Dictionary<string, object> parameters = new Dictionary<string, object>
 					{
 						{"pack", lastCompletedLevel.Pack.Name}
 					};
 
-					Singleton<AnalyticsManager>.Instance.LogEvent("packComplete", at);
+					Singleton<AnalyticsManager>.Instance.LogEvent("packComplete", parameters);
             	}
             }
         }

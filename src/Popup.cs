@@ -136,8 +136,8 @@ public class Popup : MonoBehaviour
     /// </summary>
     IEnumerator Blur(bool blur)
     {
-        int uiLayer = LayerMask.NameToLayer("Default");
-        Singleton<Sequencer>.Instance.SetLayer(uiLayer);
+        int layer = LayerMask.NameToLayer("Default");
+        Singleton<Sequencer>.Instance.SetLayer(layer);
         m_isAnimating = true;
         m_postFx.SetBlurEnabled(true);
         float timer = 0f;
@@ -156,8 +156,8 @@ public class Popup : MonoBehaviour
         if (!blur)
         {
             m_postFx.SetBlurEnabled(false);
-            uiLayer = LayerMask.NameToLayer("Sequencer");
-            Singleton<Sequencer>.Instance.SetLayer(uiLayer);
+            layer = LayerMask.NameToLayer("Sequencer");
+            Singleton<Sequencer>.Instance.SetLayer(layer);
         }
         if (!blur)
             Visible = false;

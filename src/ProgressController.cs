@@ -485,9 +485,9 @@ public class ProgressController : Singleton<ProgressController>
                     m_pingFx.Play();
                 }
 
-                LevelController c = LevelController.Instance;
+                LevelController levelController = LevelController.Instance;
 
-                if (c.LevelData.Pack != null)
+                if (levelController.LevelData.Pack != null)
                 {
                     m_previousStars++;
 

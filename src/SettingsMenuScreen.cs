@@ -69,10 +69,10 @@ public class SettingsMenuScreen : MenuScreen
         m_reset.onClick.AddListener(OnReset);
     }
 
-    private void OnThemeChanged(Toggle obj)
+    private void OnThemeChanged(Toggle toggle)
     {
         PackManager packManager = Singleton<PackManager>.Instance;
-        packManager.SelectPack(obj.name, false, LevelSelectController.LoadLevelSource.ThemePackSelect);
+        packManager.SelectPack(toggle.name, false, LevelSelectController.LoadLevelSource.ThemePackSelect);
         // The lerp time travels as the event payload; colour responders cast it to float and use
         // it as the fade duration.
         Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.AnimateColours, m_themeSelectLerpTime);
@@ -88,9 +88,9 @@ public class SettingsMenuScreen : MenuScreen
         // Subscribed per reset and removed on close so repeated resets do not stack handlers.
         m_popup.CloseHandler += OnPopupClosed;
 
-        const bool includeContinue = true;
-        const bool autoConfirm = true;
-        m_popup.Show("Settings/ResetProgress", includeContinue, autoConfirm);
+        const bool showOk = true;
+        const bool showCancel = true;
+        m_popup.Show("Settings/ResetProgress", showOk, showCancel);
     }
 
     private void OnPopupClosed(Popup.Result result)
