@@ -305,10 +305,10 @@ public class LevelSelectController : IntroOutroAnimationBehaviour
 
 		m_allPingFx = new ParticleSystem[3];
 		m_allPingFx[0] = m_pingFx;
-        GameObject pingfxobj = (GameObject)Instantiate(m_pingFx.gameObject);
-		m_allPingFx[1] = pingfxobj.GetComponent<ParticleSystem>();
-		pingfxobj = (GameObject)Instantiate(m_pingFx.gameObject);
-		m_allPingFx[2] = pingfxobj.GetComponent<ParticleSystem>();
+        GameObject pingFxObject = Instantiate(m_pingFx.gameObject);
+		m_allPingFx[1] = pingFxObject.GetComponent<ParticleSystem>();
+		pingFxObject = Instantiate(m_pingFx.gameObject);
+		m_allPingFx[2] = pingFxObject.GetComponent<ParticleSystem>();
 
         // The canvas starts fully transparent; RefreshLevels fades it in.
         m_canvasGroupRoot.alpha = 0;

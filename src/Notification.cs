@@ -97,10 +97,8 @@ public class Notification : MonoBehaviour
     {
         // Runs on every enable, so the finish handler is removed before it is added each time the
         // badge is shown.
-        Animator anim = m_animator;
-
         // add delegate sent by the animator behaviour
-        OnAnimationFinishedBehaviour behaviour = anim.GetBehaviour<OnAnimationFinishedBehaviour>();
+        OnAnimationFinishedBehaviour behaviour = m_animator.GetBehaviour<OnAnimationFinishedBehaviour>();
         behaviour.AnimationFinished -= OnAnimationFinished;
         behaviour.AnimationFinished += OnAnimationFinished;
     }

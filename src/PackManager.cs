@@ -178,7 +178,7 @@ public class PackManager : Singleton<PackManager>
         IsOverrideWithDefaultTheme = useDefault;
 
         // Responders unbox the duration as a float.
-        Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.AnimateColours, (object)duration);
+        Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.AnimateColours, duration);
     }
 
     /// <summary>

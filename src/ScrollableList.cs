@@ -239,9 +239,7 @@ public class ScrollableList<T> : MonoBehaviour where T : ScrollableList<T>.IList
     public string FindUniqueItemName(string prefix)
     {
         // Finds a unique suffix: i.e. "Level X" is not already used.
-        string suffix = FindUniqueItemSuffix(prefix);
-        string result = prefix + suffix;
-        return result;
+        return prefix + FindUniqueItemSuffix(prefix);
     }
 
     public T FindItem(System.Func<T, bool> comparison)
