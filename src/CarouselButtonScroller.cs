@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// // Create this component on something to drive the carousel with arrow key input.
-/// // Otherwise the CarouselRotator responds to mouse scrolling and dragging.
+/// Create this component on something to drive the carousel with arrow key input.
+/// Otherwise the CarouselRotator responds to mouse scrolling and dragging.
 /// </summary>
 public class CarouselButtonScroller : MonoBehaviour {
     

@@ -3,8 +3,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// The standalone input module with a switch for hiding the mouse cursor while the game is played
 /// from the keyboard or a pad. The level editor turns it off while it is open, because it is used
-/// with the mouse. The cursor itself is not modelled by the engine stand-in, so only the switch is
-/// kept.
+/// with the mouse.
 /// </summary>
 public class StandaloneInputModuleEx : StandaloneInputModule
 {
