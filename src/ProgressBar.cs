@@ -214,7 +214,7 @@ public class ProgressBar : MonoBehaviour
         var colourSet = Singleton<PackManager>.Instance.CurrentColourSet;
         for (int i = 0; i < m_flashImages.Length; i++)
         {
-            const float duration = 0.33333334f;
+            const float duration = 1.0f / 3.0f;
             m_flashImages[i].ZKcolorTo(colourSet.ProgressFlashColour, duration)
                 .setAnimationCurve(Singleton<ProgressController>.Instance.FlashCurve)
                 .setCompletionHandler(_ =>
