@@ -39,8 +39,8 @@ public class CameraColourResponder : MonoBehaviour {
 
 		m_start = m_camera.backgroundColor;
 
-        var colour = Singleton<PackManager>.Instance.CurrentColourSet;
-        m_end = colour.BackgroundColour;
+        var colourSet = Singleton<PackManager>.Instance.CurrentColourSet;
+        m_end = colourSet.BackgroundColour;
 		
 		m_timer = 0.0f;
 		m_duration = (float)userdata;

@@ -204,29 +204,29 @@ public class GameObjectActivator : MonoBehaviour
                 // The object must be active before the animator can play Activate.
                 m_objectToActivate.SetActive(true);
 
-                int hideParam = Animator.StringToHash("Activate");
-                if (m_animator.HasState(0, hideParam))
+                int activateState = Animator.StringToHash("Activate");
+                if (m_animator.HasState(0, activateState))
                 {
-                    m_animator.Play(hideParam, 0);
+                    m_animator.Play(activateState, 0);
                 }
             }
 
             // Deactivate hint
             else
             {
-                int showParam = Animator.StringToHash("Deactivate");
+                int deactivateState = Animator.StringToHash("Deactivate");
 
                 // If the object is already hidden or the animator has no Deactivate state, it is
                 // hidden right away without waiting.
                 if ((!m_objectToActivate.activeSelf) ||
-                    (!m_animator.HasState(0, showParam)))
+                    (!m_animator.HasState(0, deactivateState)))
                 {
                     m_objectToActivate.SetActive(false);
                     m_deactivating = false;
                 }
                 else
                 {
-                    m_animator.Play(showParam, 0);
+                    m_animator.Play(deactivateState, 0);
                     m_deactivating = true;
                 }
             }

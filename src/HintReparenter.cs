@@ -9,7 +9,7 @@ public class HintReparenter : MonoBehaviour
     [SerializeField]
     private ProgressBar.ProgressTypeEnum m_par = ProgressBar.ProgressTypeEnum.Moves;
 
-    private ProgressBar m_pb = null;
+    private ProgressBar m_progressBar = null;
     private Transform m_oldParent = null;
 
     private void Start()
@@ -20,13 +20,13 @@ public class HintReparenter : MonoBehaviour
     private void OnSystemInitialised()
     {
         // Get component.
-        m_pb = Singleton<ProgressController>.Instance.GetBar(m_par);
-        Debug.Assert(m_pb != null);
+        m_progressBar = Singleton<ProgressController>.Instance.GetBar(m_par);
+        Debug.Assert(m_progressBar != null);
 
         // Get and save current parent.
         m_oldParent = transform.parent;
         // worldPositionStays is true, so the on-screen position is kept while the parent changes.
-        transform.SetParent(m_pb.Root.transform, true);
+        transform.SetParent(m_progressBar.Root.transform, true);
 
         Singleton<EventManager>.Instance.RegisterEventCallback(EventManager.Event.ReturnToMainMenu, OnReturnToMainMenu);
     }
