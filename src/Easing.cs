@@ -52,9 +52,9 @@ public class Easing
 
         if (t < 1f)
         {
-            return -0.5f * (a * (float)Mathf.Pow(2f, 10f * (t -= 1f)) * (float)Mathf.Sin((t * d - s) * 2f * Mathf.PI / p)) + b;
+            return -0.5f * (a * Mathf.Pow(2f, 10f * (t -= 1f)) * Mathf.Sin((t * d - s) * 2f * Mathf.PI / p)) + b;
         }
 
-        return a * (float)Mathf.Pow(2f, -10f * (t -= 1f)) * (float)Mathf.Sin((t * d - s) * 2f * Mathf.PI / p) * 0.5f + c + b;
+        return a * Mathf.Pow(2f, -10f * (t -= 1f)) * Mathf.Sin((t * d - s) * 2f * Mathf.PI / p) * 0.5f + c + b;
     }
 }

@@ -100,8 +100,7 @@ public class GameObjectActivator : MonoBehaviour
 
         if (m_onceOnlyGlobally)
         {
-            bool hasBeenActivated = SaveController.Instance.GetInt(GetHintPrefsKey()) == 1;
-            m_hasBeenActivated = hasBeenActivated;
+            m_hasBeenActivated = SaveController.Instance.GetInt(GetHintPrefsKey()) == 1;
         }
 
         // Add game reset event callback

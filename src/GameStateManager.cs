@@ -36,8 +36,7 @@ public class GameStateManager : Singleton<GameStateManager>
         // first.
         Singleton<EventManager>.Instance.BroadcastEvent(EventManager.Event.LoadLevel, levelData);
         
-		string mainMenu;
-		mainMenu = "Menus_PC";
+		string mainMenu = "Menus_PC";
      
         Singleton<CoroutineManager>.Instance.StartCoroutine(LoadLevelWithUnload(levelData, mainMenu));
     }
