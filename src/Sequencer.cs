@@ -89,8 +89,7 @@ public class Sequencer : Singleton< Sequencer >
             }
 
             // Fraction of the loop played, 0..1; CurrentTime scales it to 0..16 steps.
-            float audioW = m_source.time / m_clip.length;
-            return audioW;
+            return m_source.time / m_clip.length;
         }
     }
 
@@ -105,8 +104,7 @@ public class Sequencer : Singleton< Sequencer >
         get 
         { 
             //how long 4 beats takes in seconds at the current bpm
-            float boardLength = NUM_BEATS / m_bpm * 60;
-            return boardLength;
+            return NUM_BEATS / m_bpm * 60;
         }
     }
 
@@ -206,14 +204,14 @@ public class Sequencer : Singleton< Sequencer >
         //position etc
         Camera cam = Camera.main;
         // Scales the playhead slightly past the camera's full height (2 * orthographicSize).
-        float marginPercent = cam.orthographicSize * 2.05f;
-        transform.localScale = new Vector3( 1, marginPercent, 1 );
+        float playheadHeight = cam.orthographicSize * 2.05f;
+        transform.localScale = new Vector3( 1, playheadHeight, 1 );
         transform.position = new Vector3( -0.1f, cam.transform.position.y, -5 );
 
         if( m_loopFx )
         {
-            m_loopFx.transform.localScale = new Vector3( 1, marginPercent, 1 );
-            m_loopFx.transform.position = new Vector3( 16f, -( marginPercent * 0.5f ) + 0.5f, 0 );
+            m_loopFx.transform.localScale = new Vector3( 1, playheadHeight, 1 );
+            m_loopFx.transform.position = new Vector3( 16f, -( playheadHeight * 0.5f ) + 0.5f, 0 );
         }
     }
 
@@ -237,8 +235,6 @@ public class Sequencer : Singleton< Sequencer >
 
     private IEnumerator FadeInOut( bool fadeIn, float duration )
     {
-        float currentDuration = duration;
-
         float src = fadeIn ? 0.0f : 1;
         float dst = fadeIn ? 1 : 0.0f;
 
@@ -250,9 +246,9 @@ public class Sequencer : Singleton< Sequencer >
 
         float time = 0;
 
-        while( time < currentDuration )
+        while( time < duration )
         {
-            float alpha = Mathf.Lerp( src, dst, ( time ) / currentDuration );
+            float alpha = Mathf.Lerp( src, dst, ( time ) / duration );
             SetAlpha( alpha );
 
             time += Time.deltaTime;
@@ -417,58 +413,58 @@ public class Sequencer : Singleton< Sequencer >
         float currentTime = this.CurrentTime;
 
         //The integer value currenttime
-        int nextX = Mathf.FloorToInt(currentTime);
+        int currentX = Mathf.FloorToInt(currentTime);
      
         if( Reverse )
         {
             // Reverse: once the time drops below the step's midpoint, announce the step below
             // (wrapping to 15) only once, with the delay until it is reached plus half a step.
-            if( ! m_nextStepTriggered && currentTime < nextX + 0.5f )
+            if( ! m_nextStepTriggered && currentTime < currentX + 0.5f )
             {
-                int nx = nextX - 1;
-                int absnx = nx < 0 ? 15 : nx;
+                int belowX = currentX - 1;
+                int wrappedBelowX = belowX < 0 ? 15 : belowX;
                 m_nextStepTriggered = true;
-                float time = ( currentTime - nextX ) / 16f * BoardLengthSeconds;
+                float time = ( currentTime - currentX ) / 16f * BoardLengthSeconds;
                 time += SixteenthDuration * 0.5f;
-                OnSequencerSteppedDelay( absnx, time );
+                OnSequencerSteppedDelay( wrappedBelowX, time );
             }
         }
         else
         {
-            int followingX = nextX + 1;
+            int followingX = currentX + 1;
             // Forward: past the midpoint toward the next step, announce it once (16 wraps to 0)
             // with the remaining time plus half a step as its delay.
             if( ! m_nextStepTriggered && currentTime > followingX - 0.5f )
             {
-                int mx = followingX % 16;
+                int wrappedFollowingX = followingX % 16;
                 m_nextStepTriggered = true;
                 float time = ( followingX - currentTime ) / 16f * BoardLengthSeconds;
                 time += SixteenthDuration * 0.5f;
-                OnSequencerSteppedDelay( mx, time );
+                OnSequencerSteppedDelay( wrappedFollowingX, time );
             }
         }
 
         //reposition the star
-        Vector3 g = transform.position;
-        float fracPart = currentTime - nextX;
+        Vector3 position = transform.position;
+        float fracPart = currentTime - currentX;
         // The playhead jumps between steps with an expo ease instead of moving linearly.
         float sequencerPosition = EaseHelper.ease( EaseType.ExpoInOut, fracPart, 1 );
-        g.x = nextX + sequencerPosition - 1;
-        transform.position = g;
+        position.x = currentX + sequencerPosition - 1;
+        transform.position = position;
 
-        if( Reverse && nextX == m_reverseDestStep ) 
+        if( Reverse && currentX == m_reverseDestStep ) 
         {
             Reverse = false;
         }
 
         // Runs once per step change; resetting m_nextStepTriggered re-arms the early announcement
         // for the following step.
-        if( nextX != m_lastStep )
+        if( currentX != m_lastStep )
         {
-            m_lastStep = nextX ;
+            m_lastStep = currentX ;
 
             //if at the initial step then do the wire animation stuff
-            if( nextX == 0  )
+            if( currentX == 0  )
             {
                 m_renderer.enabled = LevelController.Instance.HasGameStarted;
 
@@ -480,7 +476,7 @@ public class Sequencer : Singleton< Sequencer >
             }
             m_first = false;
 
-            OnSequencerStepped( nextX );
+            OnSequencerStepped( currentX );
             m_nextStepTriggered = false;
         }
     }
