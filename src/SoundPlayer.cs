@@ -31,7 +31,7 @@ public class SoundPlayer : Singleton< SoundPlayer >
         get { return m_activeSources; }
     }
 
-    public int NumFadingSourcess
+    public int NumFadingSources
     {
         get
         {
@@ -316,8 +316,8 @@ public class SoundPlayer : Singleton< SoundPlayer >
 
     private void OnUIClick( object userdata )
     {
-        UIClickEventInfo i = userdata as UIClickEventInfo;
-        AudioClip clip  = ( i == null || i.Type == UIClickEventInfo.AudioType.Tap ) ? 
+        UIClickEventInfo clickInfo = userdata as UIClickEventInfo;
+        AudioClip clip  = ( clickInfo == null || clickInfo.Type == UIClickEventInfo.AudioType.Tap ) ? 
                     m_uiTapAudioClip : m_uiRattleAudioClip;
         m_uiAudioSource.PlayOneShot( clip );
     }
