@@ -154,10 +154,8 @@ public class SampleSet : Singleton<SampleSet>
 
             if (String.IsNullOrEmpty(sourceFile))
             {
-                {
-                    Logger.Info("No sample for {0} found in user-defined sample set {1}, not overriding", jsonName, basePath);
-                    yield break;
-                }
+                Logger.Info("No sample for {0} found in user-defined sample set {1}, not overriding", jsonName, basePath);
+                yield break;
             }
 
             AudioClip userSound = null;
