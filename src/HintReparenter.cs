@@ -33,15 +33,15 @@ public class HintReparenter : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager em = Singleton<EventManager>.Instance;
+        EventManager eventManager = Singleton<EventManager>.Instance;
 
         // The manager may already be gone during shutdown, so there is nothing to deregister.
-        if (em == null)
+        if (eventManager == null)
         {
             return;
         }
 
-        em.DeregisterEventCallback(EventManager.Event.ReturnToMainMenu, OnReturnToMainMenu);
+        eventManager.DeregisterEventCallback(EventManager.Event.ReturnToMainMenu, OnReturnToMainMenu);
     }
 
     private void OnReturnToMainMenu(object userdata)

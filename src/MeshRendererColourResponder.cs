@@ -36,10 +36,10 @@ public class MeshRendererColourResponder : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager em = Singleton<EventManager>.Instance;
-        if (em)
+        EventManager eventManager = Singleton<EventManager>.Instance;
+        if (eventManager)
         {
-            em.DeregisterEventCallback(EventManager.Event.AnimateColours, OnAnimateColours);
+            eventManager.DeregisterEventCallback(EventManager.Event.AnimateColours, OnAnimateColours);
         }
     }
 

@@ -91,10 +91,10 @@ public class PostFx : MonoBehaviour
         m_bloom.CheckResources();
         m_vignetteCa.CheckResources();
 
-        EventManager        em = EventManager.Instance;
-        if (em != null)
+        EventManager        eventManager = EventManager.Instance;
+        if (eventManager != null)
         {
-            em.RegisterEventCallback(EventManager.Event.FxLevelChanged, OnFxLevelChanged);
+            eventManager.RegisterEventCallback(EventManager.Event.FxLevelChanged, OnFxLevelChanged);
         }
     }
 
