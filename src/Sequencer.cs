@@ -310,9 +310,9 @@ public class Sequencer : Singleton< Sequencer >
             m_playing = true;
         }
 
-        PauseMenu pm = MenuManager.Instance.GetMenuScreen< PauseMenu >();
-        Debug.Assert( pm != null );
-        float pausetime = pm.PauseTime;
+        PauseMenu pauseMenu = MenuManager.Instance.GetMenuScreen< PauseMenu >();
+        Debug.Assert( pauseMenu != null );
+        float pausetime = pauseMenu.PauseTime;
         float timer = 0.0f;
         // Ramps pitch over the pause menu's PauseTime to slow the clock smoothly; a PauseTime of
         // zero skips straight to the final state.
@@ -498,12 +498,12 @@ public class Sequencer : Singleton< Sequencer >
 
     private void TriggerLoopFx()
     {
-        LevelController lc = LevelController.Instance;
+        LevelController levelController = LevelController.Instance;
 
         // The loop effect plays only in game, under par, with the game not over and the level
         // allowing it; otherwise it is disabled once it is no longer alive.
         if( m_loopFx == null || ! Singleton<GameStateManager>.Instance.InGame 
-            || !lc.IsUnderParSequencerLoops() || lc.GameIsOver || ! LevelController.Instance.LevelData.PlayLoopFx )
+            || !levelController.IsUnderParSequencerLoops() || levelController.GameIsOver || ! LevelController.Instance.LevelData.PlayLoopFx )
         {
             if( m_loopFx )
             {

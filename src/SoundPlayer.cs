@@ -87,10 +87,10 @@ public class SoundPlayer : Singleton< SoundPlayer >
 
     public void PlayDenied()
     {
-        SampleSet ss = Singleton<SampleSet>.Instance;
+        SampleSet sampleSet = Singleton<SampleSet>.Instance;
 
-        float pitch = Random.Range( ss.FailStatePitchRange.x, ss.FailStatePitchRange.y );
-        Play( ss.FailState, 0.0f, 1, 0.0f, pitch, true );
+        float pitch = Random.Range( sampleSet.FailStatePitchRange.x, sampleSet.FailStatePitchRange.y );
+        Play( sampleSet.FailState, 0.0f, 1, 0.0f, pitch, true );
     }
 
     public void Pause()
